@@ -500,7 +500,7 @@ namespace Zentatec
                         // Only the calendar day is kept, and it is pinned to midnight UTC whatever
                         // the local time zone is. A pick of 5 March is therefore sent as 00:00:00
                         // UTC on 5 March, not as local midnight.
-                        DateTime date = new DateTime(dueDateDatePicker.Date.Year,dueDateDatePicker.Date.Month,dueDateDatePicker.Date.Day, 0, 0, 0, 0, DateTimeKind.Utc);
+                        DateTime date = new DateTime(dueDateDatePicker.Date.Value.Year,dueDateDatePicker.Date.Value.Month,dueDateDatePicker.Date.Value.Day, 0, 0, 0, 0, DateTimeKind.Utc);
                         DateTimeOffset offsetUtcTime = new DateTimeOffset(date);
                         long dueDateLong2 = offsetUtcTime.ToUnixTimeSeconds();
                         _projectTask.dueDate = dueDateLong2;

@@ -9,8 +9,6 @@ using Newtonsoft.Json.Linq;
 using System.Windows;
 using Microsoft.Maui.Controls;
 using System.Diagnostics;
-using Microsoft.UI.Xaml.Media.Animation;
-using Zentatec.Resources.Styles;
 using System.Xml.Linq;
 using System.IO;
 

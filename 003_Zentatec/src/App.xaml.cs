@@ -1,4 +1,3 @@
-using Evvorio.MAUI;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Maui.Storage;
 using Newtonsoft.Json;

@@ -1,4 +1,3 @@
-using Syncfusion.Maui.Core;
 using System.Threading.Tasks;
 using Microsoft.Maui.Controls.Shapes;
 

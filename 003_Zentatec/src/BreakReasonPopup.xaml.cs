@@ -128,7 +128,7 @@ public partial class BreakReasonPopup : ContentPage
         if(breakReason!=null){
 
         
-        Error error = await WorkStatusUtility.RecordWorkStatusLogAsync(startTime, status, breakReason);
+        Response error = await WorkStatusUtility.RecordWorkStatusLogAsync(startTime, status, breakReason);
 
         if(!error.IsError())
         // Display success message

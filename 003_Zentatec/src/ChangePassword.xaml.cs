@@ -1,9 +1,7 @@
 #nullable disable
-using Dalmenix.Models.Schedules;
 using System.Linq;
 using System.Text.Json;
 using Dalmenix.Presentation.ViewModel;
-using Dalmenix.Models;
 using System.Text.RegularExpressions;
 namespace Zentatec;
 

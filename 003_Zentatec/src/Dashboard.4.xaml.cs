@@ -7,7 +7,6 @@ using Newtonsoft.Json;
 using Microsoft.Maui.Layouts;
 using System.IO.Pipes;
 using System.Text.Json;
-using Paragraph = Microcharts.Entry;
 using Microsoft.Maui.Storage;
 
 namespace Zentatec;

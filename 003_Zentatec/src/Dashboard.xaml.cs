@@ -15,7 +15,6 @@ public partial class Dashboard : ContentPage, INotifyPropertyChanged
     private bool isDatePickerVisible = false;
     public static Dashboard CurrentDashboard { get; set; }
     public ObservableCollection<TaskItem> Tasks { get; set; } = new ObservableCollection<TaskItem>();
-    private PeriodicTask _periodicTask;
     private System.Timers.Timer playPauseTimer;
     private DateTime startTime;
     private TimeSpan accumulatedTime = TimeSpan.Zero;
@@ -246,7 +245,7 @@ public partial class Dashboard : ContentPage, INotifyPropertyChanged
 
     private void OnDateSelected(object sender, DateChangedEventArgs e)
     {
-        UpdateDaysOfWeek(e.NewDate);
+        UpdateDaysOfWeek(e.NewDate.Value);
     }
     private void UpdateDaysOfWeek(DateTime selectedDate)
     {
@@ -337,12 +336,12 @@ public partial class Dashboard : ContentPage, INotifyPropertyChanged
     }
     private void OnLeftArrowTapped(object sender,EventArgs e)
     {
-        datePicker.Date = datePicker.Date.AddDays(-7);
+        datePicker.Date = datePicker.Date.Value.AddDays(-7);
     }
     private void OnRightArrowTapped(object sender,EventArgs e)
     {
         // Moving the picker date by a week triggers OnDateSelected, which redraws the week strip.
-        datePicker.Date = datePicker.Date.AddDays( 7);
+        datePicker.Date = datePicker.Date.Value.AddDays( 7);
     }
     private async void OnRotateImageTapped(object sender, EventArgs e)
     {
@@ -403,7 +402,7 @@ public partial class Dashboard : ContentPage, INotifyPropertyChanged
     private async void datePicker_BindingContextChanged(object sender, EventArgs e)
     {
        
-        DateTime selectedDate = datePicker.Date.Date;
+        DateTime selectedDate = datePicker.Date.Value.Date;
         UpdateDaysOfWeek(selectedDate);
         string selectedDayName = selectedDate.DayOfWeek.ToString().Substring(0, 3);     
         // Shift times are keyed by the three-letter English day name, e.g. "Mon"; days without an
@@ -422,7 +421,7 @@ public partial class Dashboard : ContentPage, INotifyPropertyChanged
         // converted to UTC.
         long attendanceDate = new DateTimeOffset(selectedDate).ToUnixTimeSeconds();
         var response0 = await UpdateAttendanceDate(attendanceDate);
-        int statusCode = response0.StatusCode;
+        int statusCode = (int)response0.StatusCode;
     }
     private async void TapGestureRecognizer_Tapped_1(object sender, TappedEventArgs e)
     {

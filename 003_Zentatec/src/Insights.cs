@@ -42,7 +42,7 @@ namespace Zentatec
         private void datePicker_BindingContextChanged(object sender, EventArgs e)
         {
             // .Date drops any time of day so the summary request is for the whole day.
-            DateTime selectedDate = datePicker.Date.Date;
+            DateTime selectedDate = datePicker.Date.Value.Date;
 
             SelectedDateLabelsum.Text = selectedDate.ToString("d"); // "d" for short date format (e.g., 12/9/2024)
              configureActivitySummaryChart(selectedDate);
@@ -181,8 +181,8 @@ namespace Zentatec
                     StateStorage.Set("suserId", id);
                     StateStorage.Set("sdeviceId", device);
 
-                    UserSession userSession = StateStorage.GetCurrentState<UserSession>(key: "USER_SESSION");
-                    CompanySetting companySettings = StateStorage.GetCurrentState<CompanySetting>(key: "COMPANY_SETTINGS");
+                    UserSession userSession = StateStorage.GetCurrentState<UserSession>(stateName: "USER_SESSION");
+                    CompanySetting companySettings = StateStorage.GetCurrentState<CompanySetting>(stateName: "COMPANY_SETTINGS");
 
                     // Stops before any API call. The exception goes into the returned task, not to
                     // the caller's frame.
@@ -463,9 +463,9 @@ namespace Zentatec
         {
             var selectedDate = e.NewDate;
 
-            SelectedDateLabel.Text = e.NewDate.ToString("d"); // "d" for short date format (e.g., 12/9/2024)
+            SelectedDateLabel.Text = e.NewDate.Value.ToString("d"); // "d" for short date format (e.g., 12/9/2024)
 
-                ConfigureChart(e.NewDate);
+                ConfigureChart(e.NewDate.Value);
 
         }
 
@@ -473,7 +473,7 @@ namespace Zentatec
         {
             try
             {
-                UserSession userSession = StateStorage.GetCurrentState<UserSession>(key: "USER_SESSION");
+                UserSession userSession = StateStorage.GetCurrentState<UserSession>(stateName: "USER_SESSION");
 
                 AppValidator.ValidateUserSession(userSession);
 

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Text.Json;
-using static Zentatec.WebSocketClient;
 
 namespace Zentatec;
 public class JsonDeserializer

@@ -220,7 +220,7 @@ public partial class Popupconfirm : ContentPage
                 {
                 }
                 // The STOP entry is stamped with the current time in Unix seconds.
-                Response workLogResponse = await WorkStatusUtility.RecordWorkStatusLogAsync(timestamp: DateTimeOffset.UtcNow.ToUnixTimeSeconds(), status: WorkStatusLog.LogWorkStatus.STOP, reason: null);
+                Response workLogResponse = await WorkStatusUtility.RecordWorkStatusLogAsync(actionTimestamp: DateTimeOffset.UtcNow.ToUnixTimeSeconds(), workStatus: WorkStatusLog.LogWorkStatus.STOP, breakReason: null);
                 if (workLogResponse.IsError())
                 {
                     PopupPage popup = new PopupPage("ERROR", "");
@@ -604,7 +604,7 @@ public partial class Popupconfirm : ContentPage
     {
         // Resolves to the "Dalmenix Client" folder under the user's Documents directory, ending in
         // source.xml.
-        return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), "Dalmenix Client", "source.xml");
+        return System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), "Dalmenix Client", "source.xml");
     }
 
     private void WriteXmlDocument()

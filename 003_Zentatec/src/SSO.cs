@@ -1,4 +1,3 @@
-using Dalmenix.Presentation.View;
 using Dalmenix.Presentation.ViewModel;
 using System.Xml.Linq;
 using Microsoft.Maui.Controls;

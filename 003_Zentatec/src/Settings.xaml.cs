@@ -11,7 +11,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Net.Http.Json;
 using System.Collections.ObjectModel;
-using Zentatec.Views;
 
 
 namespace Zentatec;

@@ -6,7 +6,6 @@ using System.Threading.Tasks;
 using Microsoft.Maui.ApplicationModel;
 using Microsoft.Maui.Controls;
 using Timer = System.Timers.Timer;
-using Dalmenix.Services;
 using Application = Microsoft.Maui.Controls.Application;
 
 namespace Zentatec

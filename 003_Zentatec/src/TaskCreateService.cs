@@ -1,5 +1,3 @@
-using Dalmenix.Core.Domain;
-using Dalmenix.Models.Domain;
 using Zentatec;
 
 namespace Zentatec

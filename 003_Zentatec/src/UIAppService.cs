@@ -6,7 +6,6 @@ using System.Text.RegularExpressions;
 using System.Linq;
 using System.Collections.Generic;
 using System.Text.Json.Nodes;
-using Zentatec.Platforms;
 using System.Text.Json.Serialization;
 
 namespace Zentatec

@@ -5,7 +5,9 @@ namespace Zentatec
          // Status values for tasks or activities.
         COMPLETE,
         INCOMPLETE,
-        HOLIDAY
+        HOLIDAY,
+        Holiday,
+        Present
     }
 
     /// <summary>

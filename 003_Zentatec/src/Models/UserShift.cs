@@ -2,7 +2,6 @@ using Microcharts;
 using SkiaSharp;
 using System;
 using TimeZoneConverter;
-using Zentatec.Services;
 using Microsoft.Maui.Graphics;
 using Color = Microsoft.Maui.Graphics.Color;
 using Microcharts.Maui;

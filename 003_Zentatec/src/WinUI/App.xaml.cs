@@ -3,8 +3,6 @@ using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Controls;
 using System;
 using System.Runtime.InteropServices;
-using Zentatec.Widgets;
-using static Zentatec.FirstRecordWorkSchedule;
 
 // To learn more about WinUI, the WinUI project structure,
 // and more about our project templates, see: http://aka.ms/winui-project-info.
@@ -75,7 +73,7 @@ namespace Zentatec.WinUI
 
             // The stop status is recorded before the user is asked, so it is sent even if they
             // then cancel.
-            StatusCodeModel? dto = await WorkStatusUtility.RecordWorkStatusLogAsync(longTime, reason, breakReason);
+            Response? dto = await WorkStatusUtility.RecordWorkStatusLogAsync(longTime, reason, breakReason);
 
             // The confirmation popup only appears when recording succeeded; on error the handler
             // goes straight to cancelling the close.
