@@ -35,10 +35,7 @@ public partial class MainPage : ContentPage
         StateStorage.Set("uPassword", viewModel.PasswordTxtInput);
         StateStorage.Set("Ischecked", rememberMe.IsChecked);
 
-        loader showloader = new loader();
-        await Navigation.PushModalAsync(showloader);
         Response response = await viewModel.SubmitLoginBtnAsync(viewModel.EmailTxtInput, viewModel.PasswordTxtInput);
-        await showloader.Close();
 
         if (response.IsError() && response.Message != null && response.Message.Contains("already active"))
         {
