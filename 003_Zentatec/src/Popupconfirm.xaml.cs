@@ -744,9 +744,9 @@ public partial class Popupconfirm : ContentPage
     public void closeApplication()
     {
 
-        // On Windows the process exits immediately. On macOS the call returns without closing
-        // anything, and every other platform throws.
-        if (OperatingSystem.IsWindows())
+        // On Windows (and Linux, where HeadlessHost stands in for it) the process exits immediately.
+        // On macOS the call returns without closing anything, and every other platform throws.
+        if (OperatingSystem.IsWindows() || OperatingSystem.IsLinux())
         {
             Environment.Exit(0);  // Forcefully closes the application on Windows
         }
