@@ -64,11 +64,13 @@ public partial class AutoUpdateChecker : ContentPage
 
     private async void Cancel_Clicked(object sender, EventArgs e)
     {
-        Popupconfirm popupConfirm = new Popupconfirm("Are you sure you want to cancel the ongoing update process ?", "Cancel Update", "Yes", "No");
+        Popupconfirm popupConfirm = new Popupconfirm("Are you sure you want to cancel the ongoing update process ?", "Cancel Update", "Yes, Cancel", "No");
         await Navigation.PushModalAsync(popupConfirm);
         if (await popupConfirm.GetUserResponseAsync())
         {
             cancellation.Cancel();
+            // The confirm answers before it closes itself (and its loader): this page leaves once it is on top again.
+            while (Navigation.ModalStack.LastOrDefault() != this) await Task.Delay(100);
             await Navigation.PopModalAsync();
         }
     }
