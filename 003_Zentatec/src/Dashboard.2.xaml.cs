@@ -430,9 +430,9 @@ public partial class Dashboard : ContentPage
             PopupPageSuccess success = new PopupPageSuccess(message2, title2, "Close");
             await popupPage.Close();
             await showloader.Close();
-            await Navigation.PushModalAsync(success);
             var page = new Dashboard();
             await Navigation.PushModalAsync(page);
+            await Navigation.PushModalAsync(success);
             _isPlayPauseRunning = false;
         }
 

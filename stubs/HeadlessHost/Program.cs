@@ -287,7 +287,7 @@ static class HeadlessHost
         var all = Elements().ToList();
         var element = all.FirstOrDefault(e => e.StyleId?.Trim() == target)
             ?? all.FirstOrDefault(e => e is Button b && b.Text == target || e is Label l && (l.Text ?? l.FormattedText?.ToString()) == target
-                || e is ImageButton { Source: FileImageSource f } && f.File == target)
+                || e is ImageButton { Source: FileImageSource f } && f.File == target || e is Image { Source: FileImageSource g } && g.File == target)
             ?? throw new InvalidOperationException($"nothing visible named or showing {target}");
         if (element is VisualElement { IsEnabled: false }) throw new InvalidOperationException($"{target} is disabled");
         if (element is IButton button) { button.Pressed(); button.Released(); button.Clicked(); return; }
