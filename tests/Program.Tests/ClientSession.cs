@@ -37,6 +37,18 @@ class Watched : IDisposable
         throw new Xunit.Sdk.XunitException($"\"{text}\" did not appear within {seconds}s. Output:\n{Output}");
     }
 
+    /// <summary>Waits until the output has stood still for two seconds (a page's loading calls all answered).</summary>
+    public void WaitQuiet(int seconds = 30)
+    {
+        var clock = Stopwatch.StartNew();
+        int length = -1;
+        while (clock.Elapsed.TotalSeconds < seconds && length != Output.Length)
+        {
+            length = Output.Length;
+            Thread.Sleep(2000);
+        }
+    }
+
     public void Dispose()
     {
         if (!Process.HasExited) Process.Kill(true);

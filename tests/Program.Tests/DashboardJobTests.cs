@@ -104,7 +104,7 @@ public class DashboardJobTests
         using var portal = Portal.Start(DefaultSeed);
         using var client = SignIn(portal, "nimal@example.com", "Nimal@2024", "Nimal Perera");
         See(client, "Label: Landing page layout");
-        Thread.Sleep(2000);
+        portal.WaitQuiet();
 
         // Play the first row (Landing page layout, 01:30:00 saved).
         client.Send("tap miniplay.png");
