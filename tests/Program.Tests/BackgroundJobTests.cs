@@ -24,7 +24,7 @@ public class BackgroundJobTests
         using var portal = Portal.Start(seed.ToJsonString());
         using var client = Client.Start(portal);
         int at = SignIn(client, "nimal@example.com", "Nimal@2024");
-
+        portal.WaitQuiet();
         client.Send("tap miniplay.png");
         client.WaitFor("minipause.png", 20, at);
         client.WaitFor("Are you still actively working on the application?", 90, at);

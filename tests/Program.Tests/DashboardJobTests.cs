@@ -250,7 +250,7 @@ public class DashboardJobTests
         See(client, "=== Settings over Insights over Dashboard ===");
         client.Send("tap Home");
         See(client, "=== Dashboard over Settings over Insights over Dashboard ===");
-
+        portal.WaitQuiet();
         client.Send("tap miniplay.png");
         See(client, "ImageButton: minipause.png");
         client.Send("tap Insights");

@@ -123,6 +123,7 @@ public class InsightsSettingsLogoutJobTests
         using (var client = Client.Start(portal))
         {
             int at = SignIn(client, "nimal@example.com", "Nimal@2024");
+            portal.WaitQuiet();
             client.Send("tap miniplay.png");
             at = client.WaitFor("minipause.png", from: at);
             client.Send("tap logout.png");
