@@ -263,8 +263,10 @@ public partial class Dashboard : ContentPage
     public async void OnPlayPauseButtonClicked(object sender, EventArgs e, string taskId)
     {
         StateStorage.Set("TASK_ID", taskId);
-        putUserTaskUpdate();
         var button = (ImageButton)sender;
+        // Decided before the update below, which can finish at once and clear the running flag.
+        bool isPauseClick = _isPlayPauseRunning && _currentPlayButton == button;
+        putUserTaskUpdate();
 
         // If a different play button is clicked, pause the currently running timer
         if (_currentPlayButton != null && _currentPlayButton != button)
@@ -290,7 +292,7 @@ public partial class Dashboard : ContentPage
         }
 
         // Check if this click is to pause the timer
-        if (_isPlayPauseRunning && _currentPlayButton == button)
+        if (isPauseClick)
         {
             // Pausing happens only when the clicked button is the one already running.
             isPlayButtonClicked = false;
