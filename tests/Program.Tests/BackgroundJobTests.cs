@@ -7,15 +7,6 @@ public class BackgroundJobTests
 {
     static readonly string DefaultSeed = File.ReadAllText(Path.Combine(Repo.Stubs, "portal", "data.json"));
 
-    static int SignIn(Client client, string email, string password)
-    {
-        client.WaitFor("=== MainPage");
-        client.Send($"type emailEntry {email}");
-        client.Send($"type passwordEntry {password}");
-        client.Send("tap Login");
-        return client.WaitFor("Welcome back,", 40);
-    }
-
     [Fact]
     public void Z15_IdleShowsPopupRecordsBreakAndPausesTask()
     {
@@ -23,7 +14,7 @@ public class BackgroundJobTests
         seed["configuration"]!["appIdleTime"] = 1;
         using var portal = Portal.Start(seed.ToJsonString());
         using var client = Client.Start(portal);
-        int at = SignIn(client, "nimal@example.com", "Nimal@2024");
+        int at = client.SignIn("nimal@example.com", "Nimal@2024");
         portal.WaitQuiet();
         client.Send("tap miniplay.png");
         client.WaitFor("minipause.png", 20, at);
@@ -46,8 +37,8 @@ public class BackgroundJobTests
         using var portal = Portal.Start(seed.ToJsonString());
         using var nimal = Client.Start(portal);
         using var ruwan = Client.Start(portal);
-        int at = SignIn(nimal, "nimal@example.com", "Nimal@2024");
-        int ruwanAt = SignIn(ruwan, "ruwan@example.com", "Ruwan@2024");
+        int at = nimal.SignIn("nimal@example.com", "Nimal@2024");
+        int ruwanAt = ruwan.SignIn("ruwan@example.com", "Ruwan@2024");
         const string prompt = "Your shift time has passed. Are you still working?";
 
         // Yes: the prompt closes and work goes on; it comes back after the check's cool-down.
@@ -83,7 +74,7 @@ public class BackgroundJobTests
         client.WaitFor("Password reset successful!");
         client.Send("tap btnname");
         client.WaitFor("=== MainPage over ResetPassword");
-        int at = SignIn(client, "nimal@example.com", "Nimal@2024");
+        int at = client.SignIn("nimal@example.com", "Nimal@2024");
 
         client.Send("sleep");
         client.Send("resume");

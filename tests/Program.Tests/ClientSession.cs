@@ -126,5 +126,16 @@ sealed class Client : Watched
         Process.StandardInput.Flush();
     }
 
+    /// <summary>Signs in on MainPage; returns the position after the Dashboard's welcome.</summary>
+    public int SignIn(string email, string password, bool remember = false)
+    {
+        WaitFor("=== MainPage");
+        Send($"type emailEntry {email}");
+        Send($"type passwordEntry {password}");
+        if (remember) Send("check rememberMe true");
+        Send("tap Login");
+        return WaitFor("Welcome back,", 40);
+    }
+
     public bool Exited(int seconds = 20) => Process.WaitForExit(seconds * 1000);
 }

@@ -12,11 +12,8 @@ public class DashboardJobTests
     static Client SignIn(Portal portal, string email, string password, string name)
     {
         var client = Client.Start(portal);
-        client.WaitFor("=== MainPage");
-        client.Send($"type emailEntry {email}");
-        client.Send($"type passwordEntry {password}");
-        client.Send("tap Login");
-        client.WaitFor($"Welcome back, {name}!", 40);
+        client.SignIn(email, password);
+        client.WaitFor($"Welcome back, {name}!");
         return client;
     }
 

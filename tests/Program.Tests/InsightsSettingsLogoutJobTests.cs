@@ -9,16 +9,6 @@ public class InsightsSettingsLogoutJobTests
 {
     static readonly string DefaultSeed = File.ReadAllText(Path.Combine(Repo.Stubs, "portal", "data.json"));
 
-    static int SignIn(Client client, string email, string password, bool remember = false)
-    {
-        client.WaitFor("=== MainPage");
-        client.Send($"type emailEntry {email}");
-        client.Send($"type passwordEntry {password}");
-        if (remember) client.Send("check rememberMe true");
-        client.Send("tap Login");
-        return client.WaitFor("Welcome back,", 40);
-    }
-
     /// <summary>Waits until the last whole screen printed (down to the page under the modals) passes CHECK.</summary>
     static void WaitForScreen(Client client, Func<string, bool> check, int seconds = 20)
     {
@@ -44,7 +34,7 @@ public class InsightsSettingsLogoutJobTests
         seed["activity"] = new JsonArray(today, yesterday);
         using var portal = Portal.Start(seed.ToJsonString());
         using var client = Client.Start(portal);
-        int at = SignIn(client, "nimal@example.com", "Nimal@2024");
+        int at = client.SignIn("nimal@example.com", "Nimal@2024");
 
         client.Send("tap Insights");
         at = client.WaitFor("ProductivityValue: 71.0%", 30, at);
@@ -72,7 +62,7 @@ public class InsightsSettingsLogoutJobTests
         using var portal = Portal.Start(DefaultSeed);
         using (var client = Client.Start(portal))
         {
-            int at = SignIn(client, "nimal@example.com", "Nimal@2024");
+            int at = client.SignIn("nimal@example.com", "Nimal@2024");
             client.Send("tap Settings");
             at = client.WaitFor("LBLName2: Nimal Perera", from: at);
             client.WaitFor("LBLEmail: nimal@example.com", from: at);
@@ -106,7 +96,7 @@ public class InsightsSettingsLogoutJobTests
 
         // No schedule of his own: the company default.
         using var other = Client.Start(portal);
-        int from = SignIn(other, "ruwan@example.com", "Ruwan@2024");
+        int from = other.SignIn("ruwan@example.com", "Ruwan@2024");
         other.Send("tap Settings");
         other.Send("tap WorkScheduleTabButton");
         from = other.WaitFor("Schedule Name - General / 09:00 AM - 05:00 PM", from: from);
@@ -122,7 +112,7 @@ public class InsightsSettingsLogoutJobTests
         // Without Remember me: not while a task runs; "No" keeps working; "Yes" logs out and the app ends.
         using (var client = Client.Start(portal))
         {
-            int at = SignIn(client, "nimal@example.com", "Nimal@2024");
+            int at = client.SignIn("nimal@example.com", "Nimal@2024");
             portal.WaitQuiet();
             client.Send("tap miniplay.png");
             at = client.WaitFor("minipause.png", from: at);
@@ -147,7 +137,7 @@ public class InsightsSettingsLogoutJobTests
         string home = Client.NewProfile();
         using (var client = Client.Start(portal, home))
         {
-            int at = SignIn(client, "nimal@example.com", "Nimal@2024", remember: true);
+            int at = client.SignIn("nimal@example.com", "Nimal@2024", remember: true);
             client.Send("tap logout.png");
             client.WaitFor("Do you want to log in to the same account next time?", from: at);
             client.Send("tap Yes, remember me");
