@@ -5,12 +5,10 @@ namespace Program.Tests;
 /// <summary>Background jobs (JOBS.md Z15-Z18) through HeadlessHost and the portal stand-in.</summary>
 public class BackgroundJobTests
 {
-    static readonly string DefaultSeed = File.ReadAllText(Path.Combine(Repo.Stubs, "portal", "data.json"));
-
     [Fact]
     public void Z15_IdleShowsPopupRecordsBreakAndPausesTask()
     {
-        var seed = JsonNode.Parse(DefaultSeed)!;
+        var seed = JsonNode.Parse(Portal.DefaultSeed)!;
         seed["configuration"]!["appIdleTime"] = 1;
         using var portal = Portal.Start(seed.ToJsonString());
         using var client = Client.Start(portal);
@@ -27,7 +25,7 @@ public class BackgroundJobTests
     public void Z16_ShiftEndPromptYesNoAndNoAnswer()
     {
         // Every day's shift, and the company default, ended at midnight; a 5 s grace period.
-        var seed = JsonNode.Parse(DefaultSeed)!;
+        var seed = JsonNode.Parse(Portal.DefaultSeed)!;
         seed["configuration"]!["idleGracePeriod"] = 5;
         seed["company"]!["endShift"] = 0;
         var shifts = new JsonArray();
@@ -64,7 +62,7 @@ public class BackgroundJobTests
     [Fact]
     public void Z17_ResumeSendsOnlineOverSocketAndShowsPendingPopup()
     {
-        using var portal = Portal.Start(DefaultSeed);
+        using var portal = Portal.Start(Portal.DefaultSeed);
         using var client = Client.Start(portal);
         // A password reset leaves its success popup pending.
         client.WaitFor("=== MainPage");
@@ -85,7 +83,7 @@ public class BackgroundJobTests
     [Fact]
     public void Z18_FirstRunCopiesShortcutScriptAndWritesMarker()
     {
-        using var portal = Portal.Start(DefaultSeed);
+        using var portal = Portal.Start(Portal.DefaultSeed);
         string marker = Path.Combine(".local", "share", "DalmenixShortcutCreated.txt");
         string script = Path.Combine(".headlesshost", "cache", "CreateShortcut.ps1");
         using (var client = Client.Start(portal))

@@ -62,6 +62,9 @@ sealed class Portal : Watched
 {
     public readonly int Port;
 
+    /// <summary>The stand-in's own seed, which tests write again as it is or changed.</summary>
+    public static readonly string DefaultSeed = File.ReadAllText(Path.Combine(Repo.Stubs, "portal", "data.json"));
+
     Portal(ProcessStartInfo psi, int port) : base(psi) { Port = port; }
 
     public static Portal Start(string seedJson)

@@ -7,8 +7,6 @@ namespace Program.Tests;
 /// <summary>Dashboard jobs (JOBS.md Z7-Z10, Z13) through HeadlessHost and the portal stand-in.</summary>
 public class DashboardJobTests
 {
-    static readonly string DefaultSeed = File.ReadAllText(Path.Combine(Repo.Stubs, "portal", "data.json"));
-
     static Client SignIn(Portal portal, string email, string password, string name)
     {
         var client = Client.Start(portal);
@@ -36,7 +34,7 @@ public class DashboardJobTests
     [Fact]
     public void Z7_DayViewShowsShiftAttendanceAndMovesBetweenDays()
     {
-        var seed = JsonNode.Parse(DefaultSeed)!;
+        var seed = JsonNode.Parse(Portal.DefaultSeed)!;
         // Nimal works 08:30-17:30 every day, so today always has a shift of its own.
         var shifts = new JsonArray();
         foreach (string day in new[] { "Mon", "Tue", "Wed", "Thu", "Fri", "Sat", "Sun" })
@@ -98,7 +96,7 @@ public class DashboardJobTests
     [Fact]
     public void Z8_TasksPlayPauseCompleteAndGuard()
     {
-        using var portal = Portal.Start(DefaultSeed);
+        using var portal = Portal.Start(Portal.DefaultSeed);
         using var client = SignIn(portal, "nimal@example.com", "Nimal@2024", "Nimal Perera");
         See(client, "Label: Landing page layout");
         portal.WaitQuiet();
@@ -140,7 +138,7 @@ public class DashboardJobTests
     [Fact]
     public void Z9_AddTaskCreatesOfflineAndMeetingTasksAndRejectsMistakes()
     {
-        using var portal = Portal.Start(DefaultSeed);
+        using var portal = Portal.Start(Portal.DefaultSeed);
         using (var client = SignIn(portal, "nimal@example.com", "Nimal@2024", "Nimal Perera"))
         {
             client.Send("tap AddTaskImg");
@@ -199,7 +197,7 @@ public class DashboardJobTests
     [Fact]
     public void Z10_WorkTimerBreaksAndResumes()
     {
-        using var portal = Portal.Start(DefaultSeed);
+        using var portal = Portal.Start(Portal.DefaultSeed);
         using var client = SignIn(portal, "nimal@example.com", "Nimal@2024", "Nimal Perera");
         portal.WaitFor("work-status-log START user=usr-1");
 
@@ -237,7 +235,7 @@ public class DashboardJobTests
     [Fact]
     public void Z13_NavBarMovesBetweenPagesAndAsksWhileATaskRuns()
     {
-        using var portal = Portal.Start(DefaultSeed);
+        using var portal = Portal.Start(Portal.DefaultSeed);
         using var client = SignIn(portal, "nimal@example.com", "Nimal@2024", "Nimal Perera");
         See(client, "Label: Landing page layout");
 

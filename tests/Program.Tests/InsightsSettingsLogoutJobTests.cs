@@ -7,8 +7,6 @@ namespace Program.Tests;
 /// <summary>Insights, Settings and logout jobs (JOBS.md Z11, Z12, Z14) through HeadlessHost and the portal stand-in.</summary>
 public class InsightsSettingsLogoutJobTests
 {
-    static readonly string DefaultSeed = File.ReadAllText(Path.Combine(Repo.Stubs, "portal", "data.json"));
-
     /// <summary>Waits until the last whole screen printed (down to the page under the modals) passes CHECK.</summary>
     static void WaitForScreen(Client client, Func<string, bool> check, int seconds = 20)
     {
@@ -27,7 +25,7 @@ public class InsightsSettingsLogoutJobTests
     public void Z11_InsightsShowProductivityAndActivityForChosenDays()
     {
         // The same activity on the portal's today and yesterday: the client's day (UTC) is one of them.
-        var seed = JsonNode.Parse(DefaultSeed)!;
+        var seed = JsonNode.Parse(Portal.DefaultSeed)!;
         var today = seed["activity"]!.AsArray().First(a => (int)a!["dayOffset"]! == 0)!.DeepClone();
         var yesterday = today.DeepClone();
         yesterday["dayOffset"] = -1;
@@ -59,7 +57,7 @@ public class InsightsSettingsLogoutJobTests
     [Fact]
     public void Z12_SettingsShowProfileAndScheduleAndChangePassword()
     {
-        using var portal = Portal.Start(DefaultSeed);
+        using var portal = Portal.Start(Portal.DefaultSeed);
         using (var client = Client.Start(portal))
         {
             int at = client.SignIn("nimal@example.com", "Nimal@2024");
@@ -106,7 +104,7 @@ public class InsightsSettingsLogoutJobTests
     [Fact]
     public void Z14_LogoutWithAndWithoutRememberMe()
     {
-        using var portal = Portal.Start(DefaultSeed);
+        using var portal = Portal.Start(Portal.DefaultSeed);
         int mark;
 
         // Without Remember me: not while a task runs; "No" keeps working; "Yes" logs out and the app ends.

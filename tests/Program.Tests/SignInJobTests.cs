@@ -7,12 +7,10 @@ namespace Program.Tests;
 /// <summary>Sign-in, password and start-up jobs (JOBS.md Z1-Z6, Z19) through HeadlessHost and the portal stand-in.</summary>
 public class SignInJobTests
 {
-    static readonly string DefaultSeed = File.ReadAllText(Path.Combine(Repo.Stubs, "portal", "data.json"));
-
     [Fact]
     public void Z1_SignInOpensDashboardAndRejectsMistakes()
     {
-        using var portal = Portal.Start(DefaultSeed);
+        using var portal = Portal.Start(Portal.DefaultSeed);
         using var client = Client.Start(portal);
         client.WaitFor("=== MainPage");
 
@@ -43,7 +41,7 @@ public class SignInJobTests
     [Fact]
     public async Task Z2_ForcedSignInEndsTheOtherDevicesSession()
     {
-        using var portal = Portal.Start(DefaultSeed);
+        using var portal = Portal.Start(Portal.DefaultSeed);
         // The other device: another machine (another macAddress) signed in at the portal.
         using var http = new HttpClient { BaseAddress = new Uri($"http://127.0.0.1:{portal.Port}/api/") };
         var signIn = await http.PostAsync("client-login-mac", new StringContent(
@@ -65,7 +63,7 @@ public class SignInJobTests
     [Fact]
     public void Z3_NewUserSetsPasswordThenSignsInWithIt()
     {
-        using var portal = Portal.Start(DefaultSeed);
+        using var portal = Portal.Start(Portal.DefaultSeed);
         using var client = Client.Start(portal);
         SignIn(client, "kamala@example.com", "Welcome@123");
         int at = client.WaitFor("=== ChangePassword", 40);
@@ -88,7 +86,7 @@ public class SignInJobTests
     [Fact]
     public void Z4_ForgotPasswordMailsATemporaryPassword()
     {
-        using var portal = Portal.Start(DefaultSeed);
+        using var portal = Portal.Start(Portal.DefaultSeed);
         using var client = Client.Start(portal);
         client.WaitFor("=== MainPage");
         client.Send("tap Forgot password?");
@@ -111,7 +109,7 @@ public class SignInJobTests
     [Fact]
     public void Z5_UpdateOfferedAtStartDownloadsAndOpensThePackage()
     {
-        var seed = JsonNode.Parse(DefaultSeed)!;
+        var seed = JsonNode.Parse(Portal.DefaultSeed)!;
         seed["latestVersion"] = "3.0.2";
         using var portal = Portal.Start(seed.ToJsonString());
         // The version check needs the token of an earlier sign-in.
@@ -141,7 +139,7 @@ public class SignInJobTests
     [Fact]
     public void Z6_RememberMeSignsInByItselfAtTheNextStart()
     {
-        using var portal = Portal.Start(DefaultSeed);
+        using var portal = Portal.Start(Portal.DefaultSeed);
         string home = SignInAndQuit(portal, rememberMe: true);
 
         using var client = Client.Start(portal, home);
