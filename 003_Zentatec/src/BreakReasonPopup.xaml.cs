@@ -148,7 +148,7 @@ public partial class BreakReasonPopup : ContentPage
             await this.Navigation.PushModalAsync(popup);
         }
         }else{
-             PopupPage popup =  new PopupPage("ERROR","Please Select a valid break reason");
+             PopupPage popup =  new PopupPage("Please Select a valid break reason","ERROR");
 
             await this.Navigation.PushModalAsync(popup);
         }

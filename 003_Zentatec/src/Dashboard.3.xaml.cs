@@ -116,6 +116,7 @@ public partial class Dashboard : ContentPage
             var companyTimeZone = TimeZoneInfo.FindSystemTimeZoneById(companyDateTimeZone);
             // Get the current day of the week
             var today = DateTime.Now.DayOfWeek.ToString();
+            bool todayFound = false;
            
             foreach (var item in shifts)
             {
@@ -131,9 +132,9 @@ public partial class Dashboard : ContentPage
                 long endTimeUnix = raw.GetInt64();
 
                 raw = item.GetProperty("minWorkHours");
-                // minWorkHours keeps the value from the last shift read; because the loop stops at
-                // today's shift, that is today's minimum when one was found.
-                minWorkHours = raw.GetInt32();
+                // minWorkHours keeps the value from the last shift read up to today's shift, so it is
+                // today's minimum when one was found.
+                if (!todayFound) minWorkHours = raw.GetInt32();
                 // Convert Unix timestamp to DateTime
                 DateTime startTime = DateTimeOffset.FromUnixTimeSeconds(startTimeUnix).UtcDateTime;
                 DateTime endTime = DateTimeOffset.FromUnixTimeSeconds(endTimeUnix).UtcDateTime;
@@ -145,9 +146,9 @@ public partial class Dashboard : ContentPage
                 string shiftStartFormatted = startTime.ToString(timeFormat);
                 string shiftEndFormatted = endTime.ToString(timeFormat);
 
-                // SHIFT_OUT is overwritten on every pass, so it ends up holding the end of the
-                // last shift read, which is today's shift only when the loop breaks on it.
-                StateStorage.Set("SHIFT_OUT", shiftEndFormatted);
+                // SHIFT_OUT is overwritten on every pass up to today's shift, so it ends up holding
+                // the end of today's shift when one was found, else of the last shift read.
+                if (!todayFound) StateStorage.Set("SHIFT_OUT", shiftEndFormatted);
                 // Store the shift data for the day
                 shiftsData[day] = (ShiftStart: shiftStartFormatted, ShiftEnd: shiftEndFormatted);
 
@@ -155,12 +156,12 @@ public partial class Dashboard : ContentPage
                 string todayShort = today.Substring(0, 3); // This gives "Sun"
 
                 // Set output labels for shift
-                if (day == todayShort)
+                if (!todayFound && day == todayShort)
                 {
                     ShiftInTime.Text = shiftStartFormatted;
                     shiftOutTime.Text = shiftEndFormatted;
                     shiftFoundForToday = true;
-                    break;
+                    todayFound = true;
                 }
             }
             // No entry matched today, so the company default times are shown instead.

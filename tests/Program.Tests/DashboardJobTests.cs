@@ -35,24 +35,26 @@ public class DashboardJobTests
     public void Z7_DayViewShowsShiftAttendanceAndMovesBetweenDays()
     {
         var seed = JsonNode.Parse(Portal.DefaultSeed)!;
-        // Nimal works 08:30-17:30 every day, so today always has a shift of its own.
+        // Nimal has a shift of his own every day, each day's different, listed from today on so that
+        // every other day comes after today's.
+        DateTime today = DateTime.UtcNow.Date, yesterday = today.AddDays(-1);
+        int Start(DateTime day) => 25200 + (int)day.DayOfWeek * 1800;
+        int End(DateTime day) => Start(day) + 32400;
+        var en = CultureInfo.InvariantCulture;
+        string Clock(int seconds) => DateTime.MinValue.AddSeconds(seconds).ToString("hh:mm tt", en);
         var shifts = new JsonArray();
-        foreach (string day in new[] { "Mon", "Tue", "Wed", "Thu", "Fri", "Sat", "Sun" })
-            shifts.Add(JsonNode.Parse($"{{\"shiftStart\":{{\"day\":\"{day}\",\"time\":30600}},\"shiftEnd\":{{\"day\":\"{day}\",\"time\":63000}},\"minWorkHours\":8}}"));
+        for (DateTime day = today; day < today.AddDays(7); day = day.AddDays(1))
+            shifts.Add(JsonNode.Parse($"{{\"shiftStart\":{{\"day\":\"{day.ToString("ddd", en)}\",\"time\":{Start(day)}}},\"shiftEnd\":{{\"day\":\"{day.ToString("ddd", en)}\",\"time\":{End(day)}}},\"minWorkHours\":8}}"));
         seed["users"]![0]!["workSchedule"]!["shifts"] = shifts;
         // Ruwan (no schedule) worked four hours yesterday.
         seed["workStatusLogs"]!.AsArray().Add(JsonNode.Parse("{\"userId\":\"usr-3\",\"dayOffset\":-1,\"workStatus\":\"START\",\"time\":32400}"));
         seed["workStatusLogs"]!.AsArray().Add(JsonNode.Parse("{\"userId\":\"usr-3\",\"dayOffset\":-1,\"workStatus\":\"STOP\",\"time\":46800}"));
         using var portal = Portal.Start(seed.ToJsonString());
-        // The portal's yesterday is counted in the company zone; the client shows times in it too.
-        var colombo = TimeZoneInfo.FindSystemTimeZoneById("Asia/Colombo");
-        DateTime yesterday = TimeZoneInfo.ConvertTime(DateTime.UtcNow, colombo).Date.AddDays(-1), today = DateTime.UtcNow.Date;
-        var en = CultureInfo.InvariantCulture;
 
         using (var client = SignIn(portal, "nimal@example.com", "Nimal@2024", "Nimal Perera"))
         {
-            See(client, "ShiftInTime: 08:30 AM");
-            See(client, "shiftOutTime: 05:30 PM");
+            See(client, $"ShiftInTime: {Clock(Start(today))}");
+            See(client, $"shiftOutTime: {Clock(End(today))}");
             See(client, "ActualOutTime: -");
             See(client, "taskStatus: Incomplete");
             See(client, $"MonthLabel: {today.ToString("MMMM yyyy", en)}");
@@ -71,6 +73,13 @@ public class DashboardJobTests
             client.WaitFor($"Label: Mon\nLabel: {monday:dd}\nLabel: Tue\nLabel: {monday.AddDays(1):dd}", 20, at);
             client.Send("tap right.png");
             See(client, $"datePicker: {yesterday.AddDays(7):yyyy-MM-dd}");
+            // Later weekdays than today show their own shifts.
+            foreach (DateTime later in new[] { today.AddDays(1), today.AddDays(2) })
+            {
+                client.Send($"date datePicker {later:yyyy-MM-dd}");
+                at = See(client, $"ShiftInTime: {Clock(Start(later))}", at);
+                See(client, $"shiftOutTime: {Clock(End(later))}");
+            }
 
             int schedules = Regex.Matches(portal.Output, "GET /api/users/usr-1/work-schedules").Count;
             client.Send("tap rotateImage");
@@ -172,6 +181,7 @@ public class DashboardJobTests
             See(client, "=== AddTask over");
             client.Send("pick taskTypePicker Meetings");
             client.Send("pick projectTypePicker2 Mobile App");
+            See(client, "Picker projectTypePicker2: Mobile App of [Select a Project, Website Redesign, Mobile App]");
             client.Send("type LBLtitle Sprint review");
             client.Send("type hoursEntry 1");
             client.Send("type minutesEntry 0");
@@ -204,7 +214,7 @@ public class DashboardJobTests
         client.Send("tap playPauseButton");
         See(client, "Picker reasonPicker: Select a reason of [Select a reason, Lunch, Tea Break, Other]");
         client.Send("tap Take a Break");
-        See(client, "Please Select a valid break reason");
+        client.WaitFor("Label header: ERROR\nLabel MessageLabel: Please Select a valid break reason", 20);
         client.Send("tap Close");
         See(client, "=== BreakReasonPopup over");
         client.Send("pick reasonPicker Lunch");

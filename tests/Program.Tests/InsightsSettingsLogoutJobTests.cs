@@ -1,5 +1,4 @@
 using System.Diagnostics;
-using System.Text.Json.Nodes;
 using System.Text.RegularExpressions;
 
 namespace Program.Tests;
@@ -24,13 +23,7 @@ public class InsightsSettingsLogoutJobTests
     [Fact]
     public void Z11_InsightsShowProductivityAndActivityForChosenDays()
     {
-        // The same activity on the portal's today and yesterday: the client's day (UTC) is one of them.
-        var seed = JsonNode.Parse(Portal.DefaultSeed)!;
-        var today = seed["activity"]!.AsArray().First(a => (int)a!["dayOffset"]! == 0)!.DeepClone();
-        var yesterday = today.DeepClone();
-        yesterday["dayOffset"] = -1;
-        seed["activity"] = new JsonArray(today, yesterday);
-        using var portal = Portal.Start(seed.ToJsonString());
+        using var portal = Portal.Start(Portal.DefaultSeed);
         using var client = Client.Start(portal);
         int at = client.SignIn("nimal@example.com", "Nimal@2024");
 
