@@ -211,7 +211,7 @@ static class HeadlessHost
             Button b => b.Text,
             ImageButton ib => (ib.Source as FileImageSource)?.File ?? ib.Source?.ToString(),
             InputView i => Typed(i),
-            Picker p => $"{(p.SelectedIndex >= 0 && p.SelectedIndex < p.Items.Count ? p.Items[p.SelectedIndex] : "(" + p.Title + ")")} of [{string.Join(", ", p.Items)}]",
+            Picker p => $"{p.Items.ElementAtOrDefault(p.SelectedIndex) ?? "(" + p.Title + ")"} of [{string.Join(", ", p.Items)}]",
             DatePicker d => d.Date?.ToString("yyyy-MM-dd"),
             CheckBox c => c.IsChecked ? "true" : "false",
             _ => null,
