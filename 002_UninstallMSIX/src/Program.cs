@@ -47,9 +47,11 @@ namespace UninstallMSIX
 
                 Process process = Process.Start(startInfo);
                 // Both pipes are drained before WaitForExit, because waiting first could stall
-                // once the child fills a pipe buffer.
+                // once the child fills a pipe buffer; standard error is read alongside standard
+                // output so neither pipe can fill while the other is being read.
+                var errorTask = process.StandardError.ReadToEndAsync();
                 string output = process.StandardOutput.ReadToEnd();
-                string error = process.StandardError.ReadToEnd();
+                string error = errorTask.Result;
                 process.WaitForExit();
 
                 File.AppendAllText(logFilePath, "Output:\n" + output + "\nError:\n" + error + "\n");

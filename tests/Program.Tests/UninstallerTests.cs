@@ -1,3 +1,5 @@
+using System.Diagnostics;
+
 namespace Program.Tests;
 
 public class UninstallerTests
@@ -62,5 +64,36 @@ public class UninstallerTests
         Assert.Contains("Error: Script not found at " + Path.Combine(program, "Resource", "Uninstall-MSIX.ps1"), log);
         Assert.DoesNotContain("Output:", log);
         Assert.All(leftovers, file => Assert.True(File.Exists(file), file));
+    }
+
+    // P2: a script that writes more to standard error than a pipe holds (200 KB here) before it
+    // closes standard output still ends, with its errors logged and the leftovers removed.
+    [Fact]
+    public void ScriptWithLargeErrorOutputDoesNotHang()
+    {
+        string stand = Repo.TempFolder();
+        string powershell = Path.Combine(stand, "powershell.exe");
+        File.WriteAllText(powershell, "#!/bin/sh\nhead -c 204800 /dev/zero | tr '\\0' e >&2\necho 'large stand-in: done'\n");
+        File.SetUnixFileMode(powershell, UnixFileMode.UserRead | UnixFileMode.UserWrite | UnixFileMode.UserExecute);
+        var psi = new ProcessStartInfo(Path.Combine(Repo.Output("002_UninstallMSIX", "net10.0"), "UninstallMSIX"))
+        {
+            WorkingDirectory = work,
+            RedirectStandardOutput = true,
+        };
+        psi.Environment["PATH"] = stand + Path.PathSeparator + Environment.GetEnvironmentVariable("PATH");
+        psi.Environment["HOME"] = home;
+        psi.Environment.Remove("XDG_DATA_HOME");
+        psi.Environment.Remove("XDG_CONFIG_HOME");
+
+        using var process = Process.Start(psi)!;
+        _ = process.StandardOutput.ReadToEndAsync();
+        bool exited = process.WaitForExit(30_000);
+        if (!exited) process.Kill(true);
+
+        Assert.True(exited, "the uninstaller hung");
+        string log = File.ReadAllText(Path.Combine(work, Log));
+        Assert.Contains("Output:\nlarge stand-in: done\n", log);
+        Assert.Contains("\nError:\n" + new string('e', 204800) + "\n", log);
+        Assert.All(leftovers, file => Assert.False(File.Exists(file), file));
     }
 }
