@@ -49,10 +49,16 @@ namespace Zentatec
                     $"Duration: {duration.TotalMilliseconds} ms\n" +
                     $"-------------------------------------------\n";
 
-            // AppendAllText opens and closes the file on every call. An I/O error here is thrown
-            // inside the caller's try, so a request that already succeeded can still end up in the
-            // caller's catch block.
-            System.IO.File.AppendAllText(filePath, logMessage);
+            // AppendAllText opens and closes the file on every call. An I/O error here (the file
+            // held open elsewhere) skips the entry, so a request that already succeeded still
+            // returns its response.
+            try
+            {
+                System.IO.File.AppendAllText(filePath, logMessage);
+            }
+            catch (IOException)
+            {
+            }
         }
 
         // Hide password values before a request body is written to the log
@@ -98,15 +104,26 @@ namespace Zentatec
         /// </summary>
         private void LogError(Exception ex)
         {
-            // Define your log file path (make sure it's accessible)
-            string filePath = "ClientapplicationApiRequestLog.txt";
+            // The same file as LogApiDetails, in the user's Documents folder, not the working
+            // directory, which may not be writable.
+            string logDirectory = System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), "Dalmenix Client");
+            System.IO.Directory.CreateDirectory(logDirectory);
+            string filePath = System.IO.Path.Combine(logDirectory, "ClientapplicationApiRequestLog.txt");
 
             // The timestamp uses the default DateTime format here, unlike the fixed format in
             // LogApiDetails.
             string logMessage = $"[{DateTime.UtcNow}] ERROR: {ex.Message}\n" +
                                 $"StackTrace: {ex.StackTrace}\n" +
                                 $"-------------------------------------------\n";
-            System.IO.File.AppendAllText(filePath, logMessage);
+            // An I/O error here skips the entry, so the caller's catch still returns its error
+            // response.
+            try
+            {
+                System.IO.File.AppendAllText(filePath, logMessage);
+            }
+            catch (IOException)
+            {
+            }
         }
 
         // call user login
@@ -913,8 +930,8 @@ namespace Zentatec
 
                 httpRequest.AddQueryParameter("companyId", companyId);
                 // The format does not convert time zones. uatTimeZoneId is accepted but not sent.
-                httpRequest.AddQueryParameter("from", targetDate.ToString("yyyy-MM-dd"));
-                httpRequest.AddQueryParameter("to", targetDate.ToString("yyyy-MM-dd"));
+                httpRequest.AddQueryParameter("from", targetDate.ToString("yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture));
+                httpRequest.AddQueryParameter("to", targetDate.ToString("yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture));
                 httpRequest.AddQueryParameter("filterType", "users");
                 httpRequest.AddQueryParameter("filterIds", userId);
 
