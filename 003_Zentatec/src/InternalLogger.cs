@@ -70,27 +70,27 @@ namespace Zentatec
         }
 
         /// <summary>
-        /// The exception is passed as a format argument, so it only shows up if the message
-        /// contains a placeholder such as {0}.
+        /// The message and the exception are both format arguments, so braces in the message are
+        /// written as they are and the exception always follows the message.
         /// </summary>
         public void LogRecord(LOGGER_LEVEL level, string message, Exception exception)
         {
             switch (level)
             {
                 case LOGGER_LEVEL.SEVERE:
-                    logger.TraceEvent(TraceEventType.Error, 0, message, exception);
+                    logger.TraceEvent(TraceEventType.Error, 0, "{0} {1}", message, exception);
                     break;
                 case LOGGER_LEVEL.WARNING:
-                    logger.TraceEvent(TraceEventType.Warning, 0, message, exception);
+                    logger.TraceEvent(TraceEventType.Warning, 0, "{0} {1}", message, exception);
                     break;
                 case LOGGER_LEVEL.INFO:
-                    logger.TraceEvent(TraceEventType.Information, 0, message, exception);
+                    logger.TraceEvent(TraceEventType.Information, 0, "{0} {1}", message, exception);
                     break;
                 case LOGGER_LEVEL.CONFIG:
                 case LOGGER_LEVEL.FINE:
                 case LOGGER_LEVEL.FINER:
                 case LOGGER_LEVEL.FINEST:
-                    logger.TraceEvent(TraceEventType.Verbose, 0, message, exception);
+                    logger.TraceEvent(TraceEventType.Verbose, 0, "{0} {1}", message, exception);
                     break;
                 // OFF writes nothing at all, whatever the switch level is.
                 case LOGGER_LEVEL.OFF:
@@ -98,15 +98,15 @@ namespace Zentatec
                 case LOGGER_LEVEL.ALL:
                 default:
                     // ALL and unknown levels are written as Verbose events.
-                    logger.TraceEvent(TraceEventType.Verbose, 0, message, exception);
+                    logger.TraceEvent(TraceEventType.Verbose, 0, "{0} {1}", message, exception);
                     break;
             }
         }
 
         private Type _loggerClass;
         /// <summary>
-        /// The fields and constructor below belong to the second scheme and never touch the
-        /// TraceSource.
+        /// The fields and constructor below belong to the second scheme; the constructor also
+        /// creates the TraceSource, at its default level, so the first scheme's LogRecord works.
         /// </summary>
         private LoggerLevel _level;
 
@@ -121,6 +121,7 @@ namespace Zentatec
 
         public InternalLogger(Type loggerClass, LoggerLevel level)
         {
+            logger = new TraceSource(loggerClass.FullName);
             _loggerClass = loggerClass;
             _level = level;
         }
