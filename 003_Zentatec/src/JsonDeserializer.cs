@@ -4,7 +4,7 @@ using System.Text.Json;
 namespace Zentatec;
 public class JsonDeserializer
 {
-    public void DeserializeCompanyConfiguration(string json)
+    public CompanyConfiguration DeserializeCompanyConfiguration(string json)
     {
         var jsonDocument = JsonSerializer.Deserialize<JsonElement>(json);  // Parse the JSON string into a JsonElement
 
@@ -22,6 +22,9 @@ public class JsonDeserializer
                 AllowUsersToAddBreakReasons = allowUsersToAddBreakReasons,
                 BreakReasons = breakReasons
             };
+            return result;
         }
+        // Without break reasons the setting is still returned, with BreakReasons null.
+        return new CompanyConfiguration() { AllowUsersToAddBreakReasons = allowUsersToAddBreakReasons };
     }
 }
