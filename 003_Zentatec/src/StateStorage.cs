@@ -1,5 +1,6 @@
 using Newtonsoft.Json;
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using Zentatec;
 using Zentatec.Models;
@@ -13,10 +14,9 @@ namespace Zentatec
     class StateStorage
     {
         /// <summary>
-        /// Adding a new key does not lock, so two threads adding keys at the same moment can
-        /// corrupt this dictionary.
+        /// A concurrent dictionary, so threads adding new keys while others read do not corrupt it.
         /// </summary>
-        private static readonly Dictionary<string, AppState> stateMapper = new Dictionary<string, AppState>();
+        private static readonly ConcurrentDictionary<string, AppState> stateMapper = new ConcurrentDictionary<string, AppState>();
         /// <summary>
         /// A separate store for plain values, not mixed with stateMapper.
         /// </summary>
