@@ -57,14 +57,14 @@ public class WorkDateTime
         // Round-trips through Unix seconds, dropping the sub-second part of the synced time.
         var currentTimestamp = DateTimeOffset.FromUnixTimeSeconds(((DateTimeOffset)TimeUtility.GetCurrentTimeStamp()).ToUnixTimeSeconds());
         this.zoneLocalDateTime = TimeZoneInfo.ConvertTime(currentTimestamp, this.zoneId);
-        this.formattedDate = this.zoneLocalDateTime.ToString(DATE_FORMAT);
-        this.formattedTomorrowDate = this.zoneLocalDateTime.DateTime.AddDays(1).ToString(DATE_FORMAT);
-        // Midnight of the zone's calendar date is read as UTC. For example, 23:30 at UTC+5 yields
-        // that date's 00:00 UTC, not 00:00 local.
-        this.dateStartedTimestamp = new DateTimeOffset(DateTime.ParseExact(this.formattedDate, DATE_FORMAT, System.Globalization.CultureInfo.InvariantCulture), TimeSpan.Zero).ToUnixTimeSeconds(); 
-        // The end is the next date's midnight, also in UTC, so the window is always exactly 86400
-        // seconds.
-        this.dateEndedTimestamp = new DateTimeOffset(DateTime.ParseExact(this.formattedTomorrowDate, DATE_FORMAT, System.Globalization.CultureInfo.InvariantCulture), TimeSpan.Zero).ToUnixTimeSeconds();
+        this.formattedDate = this.zoneLocalDateTime.ToString(DATE_FORMAT, System.Globalization.CultureInfo.InvariantCulture);
+        this.formattedTomorrowDate = this.zoneLocalDateTime.DateTime.AddDays(1).ToString(DATE_FORMAT, System.Globalization.CultureInfo.InvariantCulture);
+        // Midnight of the zone's calendar date, at the zone's offset on that date. For example,
+        // 23:30 at UTC+5 yields that date's 00:00 local, which is 19:00 UTC the day before.
+        this.dateStartedTimestamp = new DateTimeOffset(DateTime.ParseExact(this.formattedDate, DATE_FORMAT, System.Globalization.CultureInfo.InvariantCulture), this.zoneId.GetUtcOffset(this.zoneLocalDateTime.Date)).ToUnixTimeSeconds(); 
+        // The end is the next date's local midnight, so the window is 86400 seconds except on a
+        // day when the zone's offset changes.
+        this.dateEndedTimestamp = new DateTimeOffset(DateTime.ParseExact(this.formattedTomorrowDate, DATE_FORMAT, System.Globalization.CultureInfo.InvariantCulture), this.zoneId.GetUtcOffset(this.zoneLocalDateTime.Date.AddDays(1))).ToUnixTimeSeconds();
     }
 
     public static WorkDateTime Init(TimeZoneInfo zoneId)
