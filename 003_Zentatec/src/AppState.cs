@@ -12,7 +12,7 @@ namespace Zentatec
         new Lazy<AppState>(() => new AppState());
 
     public string StateName { get; }
-    public Type StateType { get; }
+    public Type StateType { get; private set; }
     public object CurrentState { get; private set; }
     public object PreviousState { get; private set; }
     public static AppState Instance => _instance.Value;
@@ -61,10 +61,14 @@ namespace Zentatec
 
     public object Clone()
     {
-      // The current value is passed to the constructor, so the copy's StateType comes from that
-      // value.
+      // The current value is passed to the constructor; StateType and the popup fields are then
+      // copied, so the copy matches the original.
       AppState clonedState = new AppState(StateName, CurrentState);
       clonedState.PreviousState = PreviousState;
+      clonedState.StateType = StateType;
+      clonedState.ShowPopup = ShowPopup;
+      clonedState.PopupMessage = PopupMessage;
+      clonedState.PopupHeader = PopupHeader;
       return clonedState;
     }
   }
