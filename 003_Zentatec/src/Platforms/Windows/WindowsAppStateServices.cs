@@ -64,8 +64,8 @@ public class WindowsAppStateServices : IAppStateService
         int processId = System.Diagnostics.Process.GetCurrentProcess().Id;
         
         // The process id 0, reported when there is no usable foreground window, is also counted as
-        // active, as is the fixed id 10232.
-        if(processId == foregroundProcessId || foregroundProcessId == 0 || foregroundProcessId == 10232)
+        // active.
+        if(processId == foregroundProcessId || foregroundProcessId == 0)
         {
             return true;
         }
