@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Runtime.CompilerServices;
 using System.Threading;
 using System.Threading.Tasks;
 using Microsoft.Maui.ApplicationModel;
@@ -19,8 +20,8 @@ namespace Zentatec
         
         public static event Action<string, TimeSpan> TimerTick;
         /// <summary>
-        /// System.Timers.Timer raises Elapsed on a thread-pool thread, so these dictionaries can be
-        /// touched from several threads at once with no lock.
+        /// System.Timers.Timer raises Elapsed on a thread-pool thread, so the methods that change these
+        /// dictionaries, and the tick, run one at a time (MethodImplOptions.Synchronized).
         /// </summary>
         public static readonly Dictionary<string, Timer> _taskTimers = new Dictionary<string, Timer>();
         private static readonly Dictionary<string, TimeSpan> _accumulatedTimes = new Dictionary<string, TimeSpan>(); // Track elapsed time per task
@@ -28,6 +29,7 @@ namespace Zentatec
         private static readonly Dictionary<string, Action<TimeSpan>> _taskElapsedCallbacks = new Dictionary<string, Action<TimeSpan>>();
         private static readonly Dictionary<string, Label> _taskLabels = new Dictionary<string, Label>(); // To track UI labels for tasks
         private static string TaskIds=string.Empty;
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public static void InitializeTimer(string taskId)
         {
             // The id is remembered even when a timer for it already exists, so starttasker acts on
@@ -49,21 +51,20 @@ namespace Zentatec
             }
         }
 
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public static void StartTimer(string taskId)
         {
             // Stoptasker reads this key back, so it must be set before the timer starts.
             StateStorage.Set<string>("TASK_ID", taskId);
             InitializeTimer(taskId); // Ensure timer is initialized
-            // After this Start the timer is enabled, so the block below runs only if Start did not
-            // enable it; a run that resumes here keeps its old start time.
-            if (!_taskTimers[taskId].Enabled)
-                _taskTimers[taskId].Start();
+            // A run that resumes here counts from now, so the time it stood stopped is not added.
             if (!_taskTimers[taskId].Enabled)
             {
                 _startTimes[taskId] = DateTime.Now;
                 _taskTimers[taskId].Start();
             }
         }
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public static void StopTimer(string taskId)
         {
             // An unknown task id is ignored here.
@@ -79,16 +80,9 @@ namespace Zentatec
                     _startTimes.Remove(taskId);
                 }
             }
-            // The timer is stopped just above, so in practice this branch restarts it with a fresh
-            // start time.
-            if (_taskTimers.ContainsKey(taskId) && !_taskTimers[taskId].Enabled)
-            {
-                if (!_startTimes.ContainsKey(taskId))
-                    _startTimes[taskId] = DateTime.Now;
-                _taskTimers[taskId].Start();
-            }
         }
 
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public static void Stoptasker()
         {
             // Uses the task stored by StartTimer; with no stored task nothing happens.
@@ -111,24 +105,16 @@ namespace Zentatec
                     _accumulatedTimes[taskId] += DateTime.Now - _startTimes[taskId];
                     _startTimes.Remove(taskId);
                 }
-
-                if (!timer.Enabled)
-                {
-                    if (!_startTimes.ContainsKey(taskId))
-                        _startTimes[taskId] = DateTime.Now;
-                    timer.Start();
-                }
             }
 
         }
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public static void starttasker()
         {
             // Acts on the id most recently passed to InitializeTimer; before any call that is an
             // empty string, which becomes its own dictionary key.
             string taskId = TaskIds;
             InitializeTimer(taskId);
-            if (!_taskTimers[taskId].Enabled)
-                _taskTimers[taskId].Start();
             if (!_taskTimers[taskId].Enabled)
             {
                 _startTimes[taskId] = DateTime.Now;
@@ -137,6 +123,7 @@ namespace Zentatec
         }
 
 
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public static void OnTimerTick(string taskId)
         {
             // Only a running timer with a known start time folds elapsed time here, then moves the
@@ -148,9 +135,8 @@ namespace Zentatec
                 _startTimes[taskId] = DateTime.Now;
                 UpdateTaskLabelUI(taskId);
             }
-            // This block runs on every tick for a known task. If the start time was removed by a
-            // stop, the lookup throws on the timer thread.
-            if (_taskTimers.ContainsKey(taskId))
+            // A tick that arrives after a stop finds no start time and adds nothing.
+            if (_taskTimers.ContainsKey(taskId) && _startTimes.ContainsKey(taskId))
             {
                 var elapsed = DateTime.Now - _startTimes[taskId];
                 _accumulatedTimes[taskId] += elapsed;
@@ -203,6 +189,7 @@ namespace Zentatec
         }
 
         // Stop all running timers
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public static void StopAllTimers()
         {
             foreach (var timer in _taskTimers.Values)
@@ -212,6 +199,7 @@ namespace Zentatec
         }
 
         // Clear all timers
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public static void ClearAllTimers()
         {
             foreach (var timer in _taskTimers.Values)
@@ -232,6 +220,7 @@ namespace Zentatec
         {
             return _startTimes.ContainsKey(taskId) ? _startTimes[taskId] : (DateTime?)null;
         }
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public static void UpdateElapsedTime(string taskId)
         {
             // Ensure the task exists in the dictionaries
@@ -274,6 +263,7 @@ namespace Zentatec
                 }
             }
         }
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public static void AddElapsedTime(string taskId, TimeSpan elapsedTime)
         {
             // Adds time only to tasks already initialised; unknown ids are ignored.
@@ -284,12 +274,13 @@ namespace Zentatec
             }
         }
 
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public static void PauseTimerOnNavigation(string taskId)
         {
             if (_taskTimers.ContainsKey(taskId))
             {
-                // StopTimer folds the elapsed time, removes the start time and then restarts the
-                // timer, so the fold below finds the new start time.
+                // StopTimer folds the elapsed time and removes the start time, so the fold below
+                // finds nothing more to add.
                 StopTimer(taskId);
                 if (_startTimes.ContainsKey(taskId))
                 {
@@ -303,6 +294,7 @@ namespace Zentatec
             }
 
         }
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public static void ResumeTimerOnNavigation(string taskId)
         {
             if (_taskTimers.ContainsKey(taskId))
