@@ -78,8 +78,13 @@ public partial class NavBar : ContentView
     // Ensure navigation bar reloads every time it appears
     public void RefreshNavBar()
     {
-        // InitializeComponent runs again here, rebuilding the named elements from the XAML.
+        // InitializeComponent runs again here, rebuilding the named elements from the XAML, so the
+        // tab highlight, the counter, the welcome message and the icon are set again after it.
         InitializeComponent();  // Reinitialize the UI components
+        UpdateActiveTab();
+        timerLabel.Text = SharedTimer.ElapsedTime.ToString(@"hh\:mm\:ss");
+        userNamemessage.Text = "Welcome back, " + StateStorage.GetCurrentState<string>("username") + "!";
+        playPauseButtonshow = SharedTimer.IsRunning;
         UpdatePlayPauseIcon();  // Refresh the button image
     }
     public NavBar()
@@ -108,13 +113,15 @@ public partial class NavBar : ContentView
         }
         userNamemessage.Text = "Welcome back, " + currentUserData2 + "!";
 
-        // isFirstTime is only ever true in this class, so every NavBar constructed starts the
-        // shared timer.
+        // Only the first NavBar starts the shared timer; a later one keeps a paused timer paused
+        // and shows its play icon.
         if (isFirstTime)
         {
+            isFirstTime = false;
             playPauseButton.Source = "pause.png";
             SharedTimer.StartTimer();
         }
+        playPauseButtonshow = SharedTimer.IsRunning;
         UpdatePlayPauseIcon();
         SharedTimer.TimerStateChanged += OnTimerStateChanged;
     }
@@ -407,7 +414,7 @@ public partial class NavBar : ContentView
             }
         }
     }
-    bool isFirstTime = true;
+    static bool isFirstTime = true;
 
     private void SaveActiveTabState()
     {
@@ -458,8 +465,9 @@ public partial class NavBar : ContentView
         {
             // Update your ImageButton source
                 playPauseButton.Source = imageSource;  // For showing a play/pause icon
-                // UpdatePlayPauseIcon sets the source again from playPauseButtonshow, which
-                // overrides the imageSource just assigned.
+                // UpdatePlayPauseIcon sets the source again from playPauseButtonshow, so the flag
+                // follows the imageSource just assigned.
+                playPauseButtonshow = imageSource != "play.png";
                 UpdatePlayPauseIcon();
         });
     }

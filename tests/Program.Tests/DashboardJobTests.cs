@@ -225,6 +225,14 @@ public class DashboardJobTests
         client.Send("tap Close");
         See(client, "ImageButton playPauseButton: play.png");
 
+        // A page opened during the break builds its own NavBar: the timer stays paused there.
+        client.Send("tap Insights");
+        int insights = See(client, "=== Insights over Dashboard ===");
+        TimeSpan paused = Counter(client);
+        Thread.Sleep(2500);
+        Assert.Equal(paused, Counter(client));
+        Assert.DoesNotContain("playPauseButton: pause.png", client.Output[insights..]);
+
         client.Send("tap playPauseButton");
         portal.WaitFor("work-status-log START user=usr-1", from: breakAt);
         See(client, "ImageButton playPauseButton: pause.png");
