@@ -100,10 +100,12 @@ public partial class Dashboard : ContentPage, INotifyPropertyChanged
     protected override void OnAppearing()
     {
         base.OnAppearing();
+        _playPauseTimer.Start();
     }
     protected override async void OnDisappearing()
     {
         base.OnDisappearing();
+        _playPauseTimer.Stop();
     }
 
 
@@ -119,8 +121,7 @@ public partial class Dashboard : ContentPage, INotifyPropertyChanged
         _playPauseTimer = new System.Timers.Timer(1000); 
         _playPauseTimer.Elapsed += new System.Timers.ElapsedEventHandler(OnPlayPauseTimerElapsed);
         _playPauseTimer.Start();
-        NavBar nav = new NavBar();
-        nav.SetLoade();
+        NavBarInstance.SetLoade();
         var uemail = StateStorage.GetCurrentState<string>("uemail") ?? null;
         var uPassword = StateStorage.GetCurrentState<string>("uPassword") ?? null;
         var hashedPassword = uPassword;
@@ -198,14 +199,12 @@ public partial class Dashboard : ContentPage, INotifyPropertyChanged
                         // refreshed.
                         SharedTaskTimer.InvokeTaskElapsedCallbacks(taskId);  
 
-                    var button = (ImageButton)sender;
-                    _currentPlayButton = button;                 
+                    // The sender is this timer, not a button, so the button stays the one of the
+                    // running task that the play click recorded.
                     UpdatePauseImageVisibility(true);                 
                  }
                 else
                 {                   
-                    var button = (ImageButton)sender;
-                    _currentPlayButton = button; 
                     UpdatePauseImageVisibility(true);                   
                 }
 
@@ -228,7 +227,7 @@ public partial class Dashboard : ContentPage, INotifyPropertyChanged
     private ImageButton _currentPlayButton;
     private bool _isCurrenttaskVisible;
     /// <summary>
-    /// Affects only the button last taken from a timer tick; with none recorded, nothing changes.
+    /// Affects only the button of the task last played; with none recorded, nothing changes.
     /// </summary>
     public void UpdatePauseImageVisibility(bool isVisible)
     {
@@ -414,8 +413,8 @@ public partial class Dashboard : ContentPage, INotifyPropertyChanged
         }       
         else
         {
-            ShiftInTime.Text = defaultShiftIn.ToString();
-            shiftOutTime.Text = defaultShiftOut.ToString();
+            ShiftInTime.Text = defaultShiftIn;
+            shiftOutTime.Text = defaultShiftOut;
         }
         // The selected date is at local midnight, so the Unix seconds reflect local midnight
         // converted to UTC.
