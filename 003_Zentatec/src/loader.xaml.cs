@@ -42,9 +42,9 @@ public partial class loader : ContentPage
 
     private async void StartLoadingAnimation()
     {
-        // Loops forever. Each pass spins a full turn in one second, then snaps back to 0 so the
-        // next RotateTo turns again instead of staying put.
-        while (true)
+        // Loops until PoppingOut stops the indicator. Each pass spins a full turn in one second,
+        // then snaps back to 0 so the next RotateTo turns again instead of staying put.
+        while (loadingImage.IsRunning)
         {
             await loadingImage.RotateTo(360, 1000);
             loadingImage.Rotation = 0;
@@ -106,9 +106,6 @@ public partial class loader : ContentPage
     {
         try
         {
-            // This already animates out and pops one modal page, so the steps below animate and
-            // pop a second time.
-            await closemethodimplement();
             await PoppingOut();
             Task.Delay(5000);
 
@@ -145,7 +142,7 @@ public partial class loader : ContentPage
 
 
     /// <summary>
-    /// Shows the content at rest and starts the spin loop again; each call adds one more loop.
+    /// Shows the content at rest and starts the spin loop again when it has stopped.
     /// </summary>
     public void ResumeLoader()
     {
@@ -155,7 +152,11 @@ public partial class loader : ContentPage
             LoaderContent.TranslationY = 0;  // Reset translation to its original position
             loadingImage.IsVisible = true;  // Make the loading image visible
 
-            StartLoadingAnimation();  // Start the image rotation again
+            if (!loadingImage.IsRunning)
+            {
+                loadingImage.IsRunning = true;
+                StartLoadingAnimation();  // Start the image rotation again
+            }
         }
 
         // Restore the background
