@@ -60,7 +60,11 @@ namespace Zentatec
                 CheckFirstRun();
                 await checkClientAppLatestVersion();
             }
-            catch (Exception) { }
+            catch (Exception)
+            {
+                // A failed version check goes on with the start, as declining the update does.
+                await SetupAppAsync();
+            }
         }
 
 
@@ -210,7 +214,9 @@ namespace Zentatec
                     return;
 
                 var configuration = StateStorage.GetCurrentState<CompanyConfiguration>("COMPANY_CONFIGURATION");
-                if (configuration != null)
+                // The idle detector and the check loop start once, on the first tick that finds a
+                // configuration; later ticks and resumes find them running.
+                if (configuration != null && _idleService == null)
                 {
                     int gracePeriod = configuration.IdleGracePeriod;
                     int popUpTimer = configuration.AppIdleTime;
@@ -218,9 +224,7 @@ namespace Zentatec
                     _idleService = new IdleDetectionService(TimeSpan.FromMinutes(popUpTimer), OnUserIdle);
                     _idleService.Start();
 
-                    // This loop never ends on its own. Each tick of the periodic timer starts
-                    // another such loop plus a new idle detector, so every tick adds more
-                    // concurrent checkers that the semaphore then serialises.
+                    // This loop never ends on its own.
                     while (true)
                     {
                         // The semaphore lets only one timer callback at a time run the check, show
@@ -257,10 +261,9 @@ namespace Zentatec
                             popupSemaphore.Release();
                         }
 
-                        // Between rounds the loop sleeps the grace period value read as
-                        // milliseconds, while the first wait reads it as seconds. For example, 60
-                        // gives a 60 second first wait and then 60 ms between rounds.
-                        await Task.Delay(TimeSpan.FromMilliseconds(gracePeriod));
+                        // Between rounds the loop sleeps the grace period, in seconds as in the
+                        // first wait.
+                        await Task.Delay(TimeSpan.FromSeconds(gracePeriod));
                     }
                 }
             }
@@ -355,9 +358,9 @@ namespace Zentatec
                                             PopupPage popup = new PopupPage("ERROR", "");
                                             await Application.Current.MainPage.Navigation.PushModalAsync(popup);
                                         }
-                                        Task.Delay(500);
+                                        await Task.Delay(500);
 
-                                        Task.Delay(500);
+                                        await Task.Delay(500);
                                         stopBackgroundService();
                                         // The process exits even when the STOP call fails; the
                                         // error popup is only pushed, not awaited for a reply.
@@ -365,9 +368,9 @@ namespace Zentatec
                                     }
                                     else
                                     {
-                                        Task.Delay(500);
+                                        await Task.Delay(500);
                                         stopBackgroundService();
-                                        Task.Delay(500);
+                                        await Task.Delay(500);
                                         await popupConfirm.WaitForResponseLOgoutAsync();
                                         Environment.Exit(0);
                                     }
@@ -465,11 +468,10 @@ namespace Zentatec
                     }
                     else
                     {
-                        // With no update available, SetupAppAsync runs and then a second timer is
-                        // created here. SetupAppAsync may already have started one when
-                        // remember-me is set.
+                        // With no update available, SetupAppAsync runs and the timer is started
+                        // here unless SetupAppAsync already started it (remember-me set).
                         await SetupAppAsync();
-                        _periodicTimer = new Timer(OnRunning, null, TimeSpan.Zero, _timerInterval); // Start Timer
+                        _periodicTimer ??= new Timer(OnRunning, null, TimeSpan.Zero, _timerInterval); // Start Timer
                     }
                 }
                 return;
@@ -487,8 +489,8 @@ namespace Zentatec
         public string NormalizeVersion(string version)
         {
             var parts = version.Split('.');
-            if (parts.Length == 2)
-                throw new ArgumentException("Version string must contain at least MAJOR and MINOR segments.");
+            if (parts.Length < 3)
+                throw new ArgumentException("Version string must contain at least MAJOR, MINOR and BUILD segments.");
 
             // Ensure MAJOR.MINOR.BUILD format
             return $"{parts[0]}.{parts[1]}.{parts[2]}";
@@ -518,6 +520,7 @@ namespace Zentatec
         // Method to start the timer
         public void startPeriodicTimer()
         {
+            _periodicTimer?.Dispose();
             _periodicTimer = new Timer(OnRunning, null, TimeSpan.Zero, _timerInterval);
         }
 
@@ -525,7 +528,7 @@ namespace Zentatec
         public void stopPeriodicTimer()
         {
             // This pauses the timer without disposing it, so a later Change call can restart it.
-            // startPeriodicTimer instead replaces it with a new instance.
+            // startPeriodicTimer instead disposes it and starts a new instance.
             _periodicTimer?.Change(Timeout.Infinite, Timeout.Infinite);
         }
 
