@@ -137,4 +137,28 @@ public class HttpLayerTests : IDisposable
         Assert.Equal("3.0.1", app.NormalizeVersion("3.0.1.0"));
         Assert.Throws<ArgumentException>(() => app.NormalizeVersion("3.0"));
     }
+
+    // The minutely accuracy check keeps the server clock's offset from the PC clock while the
+    // counted PC time lags by a few seconds; it does not reset the clock to the PC's time.
+    [Fact]
+    public void ClockAccuracyCheckKeepsTheServerOffset()
+    {
+        DateTime start = DateTime.UtcNow;
+        try
+        {
+            Zentatec.Utility.TimeUtility.unixTimestampUtc = start.AddHours(1);
+            Zentatec.Utility.TimeUtility.pcUnixTimestampUtc = start.AddSeconds(-5);
+            typeof(Zentatec.Utility.TimeUtility).GetMethod("CheckTimePerioAccuracy", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static)!
+                .Invoke(null, new object?[] { null });
+            Assert.True(SpinWait.SpinUntil(() => Zentatec.Utility.TimeUtility.GetCurrentPcTimestamp() >= start, 20_000));
+
+            TimeSpan offset = Zentatec.Utility.TimeUtility.GetCurrentTimeStamp() - Zentatec.Utility.TimeUtility.GetCurrentPcTimestamp();
+            Assert.InRange(offset.TotalSeconds, 3595, 3605);
+        }
+        finally
+        {
+            Zentatec.Utility.TimeUtility.unixTimestampUtc = null;
+            Zentatec.Utility.TimeUtility.pcUnixTimestampUtc = null;
+        }
+    }
 }

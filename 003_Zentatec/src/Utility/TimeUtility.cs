@@ -119,18 +119,27 @@ public static class TimeUtility
 
     private static async void CheckTimePerioAccuracy(object state)
     {
-        var externalServerTimeStampUtc = await GetRemoteUTCTimestampAsync();
+        DateTime externalServerTimeStampUtc;
+        try
+        {
+            externalServerTimeStampUtc = await GetRemoteUTCTimestampAsync();
+        }
+        catch (Exception)
+        {
+            // A failed check leaves the clock as it is until the next one.
+            return;
+        }
         lock (LockObject)
         {
             var currentTimestamp = DateTime.UtcNow;
             // A null PC timestamp gives 0 and falls through to the server value.
             var timeDifSinceLastChange = (currentTimestamp - pcUnixTimestampUtc)?.TotalSeconds ?? 0;
-            // If the counted PC time is behind the real clock by less than 60 s, both clocks reset
-            // to the PC's UtcNow. Otherwise the server time is adopted.
+            // If the counted PC time is behind the real clock by less than 60 s, both clocks move
+            // on by that lag, so the server offset is kept. Otherwise the server time is adopted.
             if (timeDifSinceLastChange > 0 && timeDifSinceLastChange < 60)
             {
+                unixTimestampUtc += currentTimestamp - pcUnixTimestampUtc;
                 pcUnixTimestampUtc = currentTimestamp;
-                unixTimestampUtc = currentTimestamp;
                 return;
             }
             
