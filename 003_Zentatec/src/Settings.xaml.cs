@@ -91,7 +91,9 @@ public partial class Settings : ContentPage
         TXTCurrentPwd.IsPassword = true;
         TXTNewPwd.IsPassword= true;
         TXTConfirmPwd.IsPassword= true;
-        // Visibility flags are not reset here, so the next eye tap flips from their old value.
+        isCurrentPwdVisible = false;
+        isNewPwdVisible = false;
+        isConfirmPwdVisible = false;
         BTNcancel.IsVisible = false;
     }
     private async void onResetButtonClicked(object sender, EventArgs e)
@@ -358,8 +360,8 @@ public partial class Settings : ContentPage
         Device.BeginInvokeOnMainThread(() =>
         {
             // This runs over the rows currently bound, not the ones built later in
-            // loadUserSchedule.
-            foreach (var item in workingScheduleTable.ItemsSource.OfType<UserShift>())
+            // loadUserSchedule; with nothing bound yet there are none.
+            foreach (var item in workingScheduleTable.ItemsSource?.OfType<UserShift>() ?? Enumerable.Empty<UserShift>())
             {
                 item.ShiftDayColumnWidth = isDynamicSchedule ? new GridLength(2, GridUnitType.Star) : new GridLength(0, GridUnitType.Star);
                 item.IsShiftDayVisible = isDynamicSchedule;
@@ -666,8 +668,8 @@ public partial class Settings : ContentPage
         }
         catch (Exception e)
         {
-            // The popup here is created but never pushed, so the error is not shown.
             PopupPage popupPartialClock = new PopupPage(e.Message.ToString(), "Error accured");
+            await this.Navigation.PushModalAsync(popupPartialClock);
         }
     }
 }

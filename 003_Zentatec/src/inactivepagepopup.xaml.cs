@@ -109,7 +109,7 @@ public partial class inactivepagepopup : ContentPage
             0.7, 0, 32, 350, Easing.CubicIn, (v, k) => this.Background = new SolidColorBrush(Colors.Black.WithAlpha(0)));
 
         // animate content
-        this.Animate("Content", v => Content.TranslationY = (int)(contentHeight + 50),
+        this.Animate("Content", v => Content.TranslationY = (int)(v + 50),
             0, contentHeight, 16, 500, Easing.CubicInOut, (v, k) =>
             {
                 Content.TranslationY = contentHeight + 50;

@@ -92,6 +92,18 @@ public class InsightsSettingsLogoutJobTests
         other.Send("tap WorkScheduleTabButton");
         from = other.WaitFor("Schedule Name - General / 09:00 AM - 05:00 PM", from: from);
         other.WaitFor("No Work Schedule Found", from: from);
+
+        // A static schedule without shifts: its error popup, and the page goes on.
+        var seed = System.Text.Json.Nodes.JsonNode.Parse(Portal.DefaultSeed)!;
+        seed["users"]![0]!["workSchedule"]!["shifts"] = new System.Text.Json.Nodes.JsonArray();
+        using var emptyPortal = Portal.Start(seed.ToJsonString());
+        using var empty = Client.Start(emptyPortal);
+        from = empty.SignIn("nimal@example.com", "Nimal@2024");
+        empty.Send("tap Settings");
+        empty.Send("tap WorkScheduleTabButton");
+        empty.WaitFor("MessageLabel: ERROR", from: from);
+        empty.WaitQuiet();
+        Assert.DoesNotContain("unhandled on UI thread", empty.Output);
     }
 
     [Fact]
