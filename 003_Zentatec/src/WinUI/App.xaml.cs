@@ -66,6 +66,10 @@ namespace Zentatec.WinUI
                 e.Cancel = false;
                 return;
             }
+            // The close is held before the first await, since the window reads Cancel as soon as
+            // this handler returns there.
+            e.Cancel = true;
+
             // The timestamp is in whole seconds since the Unix epoch, in UTC, e.g. 1700000000.
             var longTime = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
             var reason = WorkStatusLog.LogWorkStatus.STOP;
@@ -75,8 +79,8 @@ namespace Zentatec.WinUI
             // then cancel.
             Response? dto = await WorkStatusUtility.RecordWorkStatusLogAsync(longTime, reason, breakReason);
 
-            // The confirmation popup only appears when recording succeeded; on error the handler
-            // goes straight to cancelling the close.
+            // The confirmation popup only appears when recording succeeded; on error the close
+            // stays cancelled.
             if (!dto.IsError())
             {
                 // The popup is pushed on the UI thread because the closing event is not guaranteed
@@ -106,8 +110,6 @@ namespace Zentatec.WinUI
                     }
                 });
             }
-
-            e.Cancel = true;
 
         }
     }
