@@ -250,6 +250,7 @@ namespace Zentatec
         {
             StateStorage.Set("sauthToken", userAuthToken);
             StateStorage.Set("suserId", user);
+            StateStorage.Set("semail", email);
             StateStorage.Set("sdeviceId", device);
             string machineDetails = this.machineDetails();
             XDocument xdoc = new XDocument(
@@ -277,6 +278,7 @@ namespace Zentatec
         {
             StateStorage.Set("sauthToken", userAuthToken);
             StateStorage.Set("suserId", user);
+            StateStorage.Set("semail", email);
             StateStorage.Set("sdeviceId", device);
             string userDocumentPath = GetUserDocumentPath();
             string machineDetails = this.machineDetails();
@@ -494,13 +496,12 @@ namespace Zentatec
                         WriteXmlDocumentRemined(userAuthToken, email, userId, device, JsonConvert.SerializeObject(userSession), 
                         JsonConvert.SerializeObject(companySettings), JsonConvert.SerializeObject(companyInstance), 
                         JsonConvert.SerializeObject(companyConfigurationInstance));
-                        // This second pass writes the user id into both Email and User_Id, and it
-                        // only writes anything when sauthToken, suserId, sdeviceId and Ischecked
-                        // are all non-empty in StateStorage.
+                        // This second pass only writes anything when sauthToken, suserId,
+                        // sdeviceId and Ischecked are all non-empty in StateStorage.
                         WriteXmlDocument();
                     } else
                     {
-                        WriteXmlDocumentRemined(userAuthToken, email, userId, device, JsonConvert.SerializeObject(userSession), 
+                        WriteXmlDocument(userAuthToken, email, userId, device, JsonConvert.SerializeObject(userSession), 
                         JsonConvert.SerializeObject(companySettings), JsonConvert.SerializeObject(companyInstance), 
                         JsonConvert.SerializeObject(companyConfigurationInstance));
                     }
@@ -571,6 +572,7 @@ namespace Zentatec
             string machineDetails = this.machineDetails();
             string userAuthToken = StateStorage.GetCurrentState<string>("sauthToken") ?? string.Empty;
             string user = StateStorage.GetCurrentState<string>("suserId") ?? string.Empty;
+            string email = StateStorage.GetCurrentState<string>("semail") ?? string.Empty;
             string device = StateStorage.GetCurrentState<string>("sdeviceId") ?? string.Empty;
             string Ischecked = StateStorage.GetCurrentState<string>("Ischecked") ?? string.Empty;
             string userSession = StateStorage.GetCurrentState<string>("USER_SESSION") ?? string.Empty;
@@ -582,9 +584,7 @@ namespace Zentatec
             if (!string.IsNullOrEmpty(userAuthToken) && !string.IsNullOrEmpty(user) && !string.IsNullOrEmpty(device) && !string.IsNullOrEmpty(Ischecked))
             {
                 SetElementValue(authElement, "AUTH_TOKEN", userAuthToken);
-                // Email receives the user id here because no email is read from StateStorage in
-                // this method.
-                SetElementValue(authElement, "Email", user);
+                SetElementValue(authElement, "Email", email);
                 SetElementValue(authElement, "User_Id", user);
                 SetElementValue(authElement, "Device_Id", device);
                 SetElementValue(authElement, "Rememberme", "True");
@@ -852,7 +852,7 @@ namespace Zentatec
                     }
                     else
                     {
-                        WriteXmlDocumentRemined(userAuthToken, email, userId, device, JsonConvert.SerializeObject(userSession),
+                        WriteXmlDocument(userAuthToken, email, userId, device, JsonConvert.SerializeObject(userSession),
                         JsonConvert.SerializeObject(companySettings), JsonConvert.SerializeObject(companyInstance),
                         JsonConvert.SerializeObject(companyConfigurationInstance));
                     }
