@@ -67,27 +67,32 @@ public partial class ChangePassword : ContentPage
                          
                             if (newResponse.IsError())
                             {
-                                // The error message is read as JSON that must carry "error",
-                                // "status", "message" and "data". If any property is missing,
-                                // GetProperty throws, and if the text is not JSON, Parse throws.
-                                // Either way the loader stays open, because nothing here catches
-                                // the exception.
-                                using (JsonDocument doc = JsonDocument.Parse(newResponse.Message))
+                                // The error message is read as JSON that carries "error",
+                                // "status", "message" and "data". A message that is not JSON or
+                                // lacks one of them is shown as it is.
+                                var message = newResponse.Message;
+                                try
                                 {
-                                    JsonElement root = doc.RootElement;
-                                    var error = root.GetProperty("error").GetBoolean();
-                                    var status = root.GetProperty("status").GetInt32();
-                                    var message = root.GetProperty("message").GetString();
-                                    var data = root.GetProperty("data");
-
-                                    // Waits half a second before closing the loader and showing
-                                    // the server's message.
-                                    await Task.Delay(500);
-                                    await loder.Close();
-                                    PopupPage popupPage = new PopupPage(message,"Change Password");
-                                    await Navigation.PushModalAsync(popupPage);
-
+                                    using (JsonDocument doc = JsonDocument.Parse(newResponse.Message))
+                                    {
+                                        JsonElement root = doc.RootElement;
+                                        var error = root.GetProperty("error").GetBoolean();
+                                        var status = root.GetProperty("status").GetInt32();
+                                        message = root.GetProperty("message").GetString();
+                                        var data = root.GetProperty("data");
+                                    }
                                 }
+                                catch (Exception)
+                                {
+                                    message = newResponse.Message;
+                                }
+
+                                // Waits half a second before closing the loader and showing
+                                // the server's message.
+                                await Task.Delay(500);
+                                await loder.Close();
+                                PopupPage popupPage = new PopupPage(message,"Change Password");
+                                await Navigation.PushModalAsync(popupPage);
                             }
                             else
                             {
@@ -292,7 +297,8 @@ public partial class ChangePassword : ContentPage
         string confirmpassword = npass.Text;
         if (!newpassword.Equals(confirmpassword))
         {
-            npass.Text = "New Password is required";
+            Newpass.Text = "New Password is required";
+            Newpass.IsVisible = true;
             return false;
         }
 

@@ -355,11 +355,13 @@ namespace Dalmenix.Presentation.ViewModel
                         {
                             return response;
                         }
+                        Response SuccessResponse = new Response(false, StatusCode.SUCCESS, "Successfully changed password");
+                        return SuccessResponse;
                     }
                 }
 
-                Response SuccessResponse = new Response(false, StatusCode.SUCCESS, "Successfully changed password");
-                return SuccessResponse;
+                // Without the saved session no request is sent, so the password is not changed.
+                return new Response(true, StatusCode.APPLICATION_ERROR, "Error occurred while changing initial password");
             }
             catch (Exception ex)
             {
