@@ -72,34 +72,38 @@ public partial class ResetPassword : ContentPage
                 StateStorage.Set("email",email);
                 try
                 {
-                    // Any exception from here on, including failed parsing of an error body, is
-                    // swallowed by the catch below with no message shown.
                     await this.Navigation.PushModalAsync(showloader);
                     var viewmodel = new LoginViewModelNew();
                     var response = await viewmodel.SubmitForgetpasscode(email);
                      if (response.IsError())
                     {
-                        // Parse the JSON string to a JsonDocument
-                        using (JsonDocument doc = JsonDocument.Parse(response.Message))
+                        // An error body that is not JSON, or lacks one of these keys, is shown as
+                        // it is (a network failure gives a plain text message).
+                        var messages = response.Message;
+                        try
                         {
-                            // Access the root element
-                            JsonElement root = doc.RootElement;
+                            // Parse the JSON string to a JsonDocument
+                            using (JsonDocument doc = JsonDocument.Parse(response.Message))
+                            {
+                                // Access the root element
+                                JsonElement root = doc.RootElement;
 
-                            // Access properties
-                            var error = root.GetProperty("error").GetBoolean();
-                            // Throws if the body lacks any of these keys or has the wrong type;
-                            // the outer catch then swallows it, so the loader modal stays open and
-                            // no popup appears.
-                            var status = root.GetProperty("status").GetInt32();
-                            var messages = root.GetProperty("message").GetString();
-                            var data = root.GetProperty("data");
-                            // The loader must be closed before the popup is pushed, or the popup
-                            // would stack on top of the loading overlay.
-                            await showloader.Close();
-                            var showPopuppage = new PopupPage(messages, "Reset Password");
-                            await this.Navigation.PushModalAsync(showPopuppage);
-
+                                // Access properties
+                                var error = root.GetProperty("error").GetBoolean();
+                                var status = root.GetProperty("status").GetInt32();
+                                messages = root.GetProperty("message").GetString();
+                                var data = root.GetProperty("data");
+                            }
                         }
+                        catch (Exception)
+                        {
+                            messages = response.Message;
+                        }
+                        // The loader must be closed before the popup is pushed, or the popup
+                        // would stack on top of the loading overlay.
+                        await showloader.Close();
+                        var showPopuppage = new PopupPage(messages, "Reset Password");
+                        await this.Navigation.PushModalAsync(showPopuppage);
                     
                     return;
                     }
@@ -112,13 +116,10 @@ public partial class ResetPassword : ContentPage
                         AppState.Instance.PopupMessage =
                             "Password reset successful! Please login with your new password.";
                         AppState.Instance.PopupHeader = "Password Reset Successful";
-                        // This overwrites the header set just above, so the same text is passed as
-                        // both header and button label below.
-                        AppState.Instance.PopupHeader = "Back to Login";
                         var successMessage = new PopupPageSuccess(
                             AppState.Instance.PopupMessage,
                             AppState.Instance.PopupHeader,
-                            AppState.Instance.PopupHeader
+                            "Back to Login"
                         );
                         try
                         {
