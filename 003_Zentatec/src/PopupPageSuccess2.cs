@@ -42,7 +42,7 @@ namespace Zentatec
         {
             // Display the message in the popup
             MessageLabel.Text = Message;
-            if (Message != null)
+            if (head != null)
             {
                 headers.Text = head;
             }
