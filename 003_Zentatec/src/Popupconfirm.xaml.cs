@@ -136,7 +136,7 @@ public partial class Popupconfirm : ContentPage
             // exact Accept text "Yes", and only then the message matches. A popup built with a
             // null accept shows "Yes" but does not enter the "Yes" branch, because Accept itself
             // stays null.
-            if (Header.Contains("Account Already Active"))
+            if (Header != null && Header.Contains("Account Already Active"))
             {
                 MainPage mainPage = new MainPage();
                 // Forced login runs while the loader is still on screen, and the loader is closed
@@ -198,10 +198,10 @@ public partial class Popupconfirm : ContentPage
             }
             else if (Message.Contains("If you close the application now, you will be logged out. Do you want to proceed?"))
             {
-                ResponseLogut();
+                await ResponseLogut();
                 await showloader.Close();
-                closemethodimplement();
-                Navigation.PopModalAsync(false);
+                await closemethodimplement();
+                await Navigation.PopModalAsync(false);
                 await Shell.Current.GoToAsync("//MainPage");
                 ((MainPage)Shell.Current.CurrentPage).ShowLogoutSuccessPopup();
 
@@ -274,20 +274,22 @@ public partial class Popupconfirm : ContentPage
             {
 
                 _taskCompletionSource.SetResult(true);
+                await showloader.Close();
                 await closemethodimplement();
                 // Clears the play flag before the target page opens, which matches the pause
                 // described in the message.
                 Dashboard.isPlayButtonClicked = false;
                 Insights insight = new Insights();
-                await Navigation.PushModalAsync(insight, false);
+                await Microsoft.Maui.Controls.Application.Current.MainPage.Navigation.PushModalAsync(insight, false);
             }
             else if (Message.Contains("Navigating to the Setting page will pause the task timer"))
             {
                 _taskCompletionSource.SetResult(true);
+                await showloader.Close();
                 await closemethodimplement();
                 Dashboard.isPlayButtonClicked = false;
                 Settings setting = new Settings();
-                await Navigation.PushModalAsync(setting, false);
+                await Microsoft.Maui.Controls.Application.Current.MainPage.Navigation.PushModalAsync(setting, false);
             }
             else
             {
@@ -333,16 +335,17 @@ public partial class Popupconfirm : ContentPage
             {
                 StateStorage.Set("Ischecked", false);
             }
-            // The cancel-update message also contains "Are you sure", so it is matched again by
-            // the next check.
             if (Message.Contains("Are you sure you want to cancel the ongoing update process ?"))
             {
                 _taskCompletionSource.SetResult(false);
                 await showloader.Close();
                 await closemethodimplement();
             }
-            if (Message.Contains("Are you sure"))
+            else if (Message.Contains("Are you sure"))
             {
+                // Also answers a caller that awaits the response, such as the mark-task-completed
+                // confirm, whose message this branch matches.
+                _taskCompletionSource.TrySetResult(false);
                 await showloader.Close();
                 await closemethodimplement();
             }
@@ -636,6 +639,7 @@ public partial class Popupconfirm : ContentPage
         // Retrieve current state values
         string authToken = StateStorage.GetCurrentState<string>("sauthToken") ?? string.Empty;
         string userId = StateStorage.GetCurrentState<string>("suserId") ?? string.Empty;
+        string email = StateStorage.GetCurrentState<string>("semail") ?? string.Empty;
         string deviceId = StateStorage.GetCurrentState<string>("sdeviceId") ?? string.Empty;
         string Ischecked = StateStorage.GetCurrentState<string>("Ischecked") ?? string.Empty;
 
@@ -646,9 +650,9 @@ public partial class Popupconfirm : ContentPage
            !string.IsNullOrEmpty(Ischecked))
         {
             SetElementValue(authenticationElement, "AUTH_TOKEN", authToken);
-            SetElementValue(authenticationElement, "Email", userId);
-            SetElementValue(authenticationElement, "User_Id", deviceId);
-            SetElementValue(authenticationElement, "Device_Id", Ischecked);
+            SetElementValue(authenticationElement, "Email", email);
+            SetElementValue(authenticationElement, "User_Id", userId);
+            SetElementValue(authenticationElement, "Device_Id", deviceId);
             // Rememberme is always written as the string "True" whenever credentials are stored.
             SetElementValue(authenticationElement, "Rememberme", "True");
         }
