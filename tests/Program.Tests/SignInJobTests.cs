@@ -58,6 +58,17 @@ public class SignInJobTests
         var request = new HttpRequestMessage(System.Net.Http.HttpMethod.Get, "companies/cmp-1001");
         request.Headers.Add("Authorization", "Bearer " + otherToken);
         Assert.Equal(HttpStatusCode.Unauthorized, (await http.SendAsync(request)).StatusCode);
+
+        // Remember me was not ticked: the next start stays on sign-in.
+        client.Send("quit");
+        Assert.True(client.Exited());
+        int mark = portal.Output.Length;
+        using var next = Client.Start(portal, client.Home);
+        next.WaitFor("=== MainPage", 40);
+        portal.WaitFor("GET /api/client-app-latest-version", 40, mark);
+        Thread.Sleep(3000);
+        Assert.DoesNotContain("Welcome back", next.Output);
+        Assert.DoesNotContain("validate-auth", portal.Output[mark..]);
     }
 
     [Fact]
@@ -74,6 +85,13 @@ public class SignInJobTests
         client.Send("tap Reset Password");
         at = client.WaitFor("Password does not match.", from: at);
         client.Send("type cpass Kamala@2025");
+        string source = Path.Combine(client.Home, "Documents", "Dalmenix Client", "source.xml");
+        File.Move(source, source + ".away");
+        client.Send("tap Reset Password");
+        at = client.WaitFor("Error occurred while changing initial password", 40, at);
+        Assert.DoesNotContain("password-changed", portal.Output);
+        client.Send("tap Close");
+        File.Move(source + ".away", source);
         client.Send("tap Reset Password");
         at = client.WaitFor("Successfully reset your password.", 40, at);
         portal.WaitFor("password-changed user=usr-2");
@@ -102,8 +120,19 @@ public class SignInJobTests
 
         client.Send("type emailvalue ruwan@example.com");
         client.Send("tap Reset Password");
-        client.WaitFor("Password reset successful!", 40, at);
+        at = client.WaitFor("Password reset successful!", 40, at);
         portal.WaitFor("mail to=ruwan@example.com temporary password=");
+
+        // The portal cannot be reached: the loader closes and the failure is shown.
+        client.Send("tap Back to Login");
+        at = client.WaitFor("=== MainPage over", from: at);
+        client.Send("tap Forgot password?");
+        at = client.WaitFor("=== ResetPassword ===", from: at);
+        portal.Process.Kill(true);
+        portal.Process.WaitForExit();
+        client.Send("type emailvalue ruwan@example.com");
+        client.Send("tap Reset Password");
+        client.WaitFor("Error occurred while login", 40, at);
     }
 
     [Fact]
