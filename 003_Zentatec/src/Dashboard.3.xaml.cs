@@ -114,8 +114,9 @@ public partial class Dashboard : ContentPage
             // not left over.
             shiftsData.Clear();
             var companyTimeZone = TimeZoneInfo.FindSystemTimeZoneById(companyDateTimeZone);
-            // Get the current day of the week
-            var today = DateTime.Now.DayOfWeek.ToString();
+            // Shift times are seconds past midnight in company time, so today's shift is the one of
+            // the company's current day, which can differ from this machine's day.
+            var today = TimeZoneInfo.ConvertTime(DateTime.UtcNow, companyTimeZone).DayOfWeek.ToString();
             bool todayFound = false;
            
             foreach (var item in shifts)
@@ -147,7 +148,7 @@ public partial class Dashboard : ContentPage
                 string shiftEndFormatted = endTime.ToString(timeFormat);
 
                 // SHIFT_OUT is overwritten on every pass up to today's shift, so it ends up holding
-                // the end of today's shift when one was found, else of the last shift read.
+                // the end of today's shift when one was found; else the default is stored below.
                 if (!todayFound) StateStorage.Set("SHIFT_OUT", shiftEndFormatted);
                 // Store the shift data for the day
                 shiftsData[day] = (ShiftStart: shiftStartFormatted, ShiftEnd: shiftEndFormatted);
@@ -164,12 +165,15 @@ public partial class Dashboard : ContentPage
                     todayFound = true;
                 }
             }
+            // Both flags describe this load, not an earlier one.
+            shiftFoundForToday = todayFound;
+            isDefaultShift = !todayFound;
             // No entry matched today, so the company default times are shown instead.
             if (!shiftFoundForToday)
             {
-                isDefaultShift = false;
                 ShiftInTime.Text = formatedShiftIn;
                 shiftOutTime.Text = formatedShiftOut;
+                StateStorage.Set("SHIFT_OUT", formatedShiftOut);
             }
         }
     }
@@ -251,7 +255,18 @@ public partial class Dashboard : ContentPage
         long todayTimestamp = today.ToUnixTimeSeconds();
 
         //fetching the data 
-        AttendanceWidgetData data = await GetAttendanceWidgetDataAsync(companyId, userId, dateLTEUnix.ToString(), dateGTEUnix.ToString(), todayTimestamp.ToString());
+        // No record for the day or a failed request shows no attendance and returns the error.
+        AttendanceWidgetData data;
+        Response result = new Response(false, StatusCode.SUCCESS, "");
+        try
+        {
+            data = await GetAttendanceWidgetDataAsync(companyId, userId, dateLTEUnix.ToString(), dateGTEUnix.ToString(), todayTimestamp.ToString());
+        }
+        catch (Exception ex)
+        {
+            data = new AttendanceWidgetData();
+            result = new Response(true, StatusCode.APPLICATION_ERROR, ex.Message);
+        }
 
         actualIn = Zentatec.Utility.TimeUtility.GetHumanReadableTime(data.startWorking, companyDateTimeZone);
         actualOut = Zentatec.Utility.TimeUtility.GetHumanReadableTime(data.endWorking, companyDateTimeZone);
@@ -259,7 +274,7 @@ public partial class Dashboard : ContentPage
         ActualOutTime.Text = actualOut;
         getTaskStatus();
 
-        return new Response(true, StatusCode.SUCCESS, "");
+        return result;
     }
 
     /// <summary>
@@ -280,7 +295,7 @@ public partial class Dashboard : ContentPage
 
         try
         {
-            var jsonDocument = JsonDocument.Parse(responseItem.GetRawText());
+            using var jsonDocument = JsonDocument.Parse(responseItem.GetRawText());
             var root = jsonDocument.RootElement.GetProperty("data");
             JsonElement userAttendance = root.GetProperty("userAttendance");
             //we do not need to choose a date range because we only now we are filtering a specifc user data
