@@ -236,24 +236,25 @@ public partial class Dashboard : ContentPage
     /// </summary>
     private void OnTimerTick(string taskId)
     {
-        // A timer can fire once more after being stopped and removed. The check skips those ticks.
-        if (_taskTimers.ContainsKey(taskId))
+        // The tick runs on the main thread, where pause, switch and complete change the same
+        // dictionaries, so the two never interleave.
+        MainThread.BeginInvokeOnMainThread(() =>
         {
-            var elapsed = DateTime.Now - _startTimes[taskId];
-            _accumulatedTimes[taskId] += elapsed;
-            _startTimes[taskId] = DateTime.Now;
-
-            var timerLabel = _taskLabels.ContainsKey(taskId) ? _taskLabels[taskId] : null;
-            if (timerLabel != null)
+            // A timer can fire once more after being stopped and removed. The check skips those
+            // ticks.
+            if (_taskTimers.ContainsKey(taskId))
             {
-                // Label text must be set on the main thread, because this runs on the timer's
-                // thread.
-                MainThread.BeginInvokeOnMainThread(() =>
+                var elapsed = DateTime.Now - _startTimes[taskId];
+                _accumulatedTimes[taskId] += elapsed;
+                _startTimes[taskId] = DateTime.Now;
+
+                var timerLabel = _taskLabels.ContainsKey(taskId) ? _taskLabels[taskId] : null;
+                if (timerLabel != null)
                 {
                     timerLabel.Text = _accumulatedTimes[taskId].ToString(@"hh\:mm\:ss");
-                });
+                }
             }
-        }
+        });
     }
     /// <summary>
     /// Only one task is timed at a time. _currentPlayButton is the button of the running task, and
@@ -385,6 +386,16 @@ public partial class Dashboard : ContentPage
         if (x)
         {
             await Navigation.PushModalAsync(showloader);
+            // A running timer is stopped first, so the time since its last tick is sent and it no
+            // longer ticks or holds the running-task guard after completion.
+            if (_taskTimers.ContainsKey(taskId))
+            {
+                _taskTimers[taskId].Stop();
+                _accumulatedTimes[taskId] += DateTime.Now - _startTimes[taskId];
+                _taskTimers[taskId].Dispose();
+                _taskTimers.Remove(taskId);
+                isPlayButtonClicked = false;
+            }
             // The indexer throws if the id has no entry. PopulateTasks adds one for every row it
             // shows.
             int spentTimeInSeconds = (int)_accumulatedTimes[taskId].TotalSeconds;
@@ -492,7 +503,7 @@ public partial class Dashboard : ContentPage
                 {
                     ProjectDropdown.Items.Add(project.ProjectName);
                 }
-                // Selecting before the handler is attached (at the end of this block) keeps this
+                // Selecting before the handler is attached (below) keeps this
                 // programmatic selection from firing OnPickerSelectedIndexChanged.
                 ProjectDropdown.SelectedIndex = 0;
                 string selectedProjectName = ProjectDropdown.SelectedItem as string;
@@ -521,7 +532,9 @@ public partial class Dashboard : ContentPage
                     {
                         NoTasksImage.IsVisible = true;
                         IsCurrenttaskVisible = false;
-                        // This return also skips attaching the picker handler below.
+                        // The picker handler is attached before this return too, so choosing
+                        // another project still updates the list.
+                        ProjectDropdown.SelectedIndexChanged += OnPickerSelectedIndexChanged;
                         return; // Exit the method early if no tasks match
                     }
 
@@ -585,7 +598,8 @@ public partial class Dashboard : ContentPage
                     {
                         NoTasksImage.IsVisible = true;
                         IsCurrenttaskVisible = false;
-                        // This return also skips attaching the picker handler.
+                        // The picker handler is attached before this return too.
+                        ProjectDropdown.SelectedIndexChanged += OnPickerSelectedIndexChanged;
                         return; // Exit the method early if no tasks match
                     }
                 }
@@ -630,7 +644,8 @@ public partial class Dashboard : ContentPage
                         {
                             NoTasksImage.IsVisible = true;
                             IsCurrenttaskVisible = false;
-                            // This return also skips attaching the picker handler.
+                            // The picker handler is attached before this return too.
+                            ProjectDropdown.SelectedIndexChanged += OnPickerSelectedIndexChanged;
                             return; // Exit the method early if no tasks match
                         }
 
