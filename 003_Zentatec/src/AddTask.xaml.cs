@@ -163,11 +163,8 @@ namespace Zentatec
             {
                 taskTypePicker.TextColor = Color.FromRgb(0,0,0); //Color from #000000
                 // Choosing Meetings disables the days entry because meeting estimates use only
-                // hours and minutes.
-                if (taskTypePicker.SelectedIndex == 2)
-                {
-                    daysEntry.IsEnabled = false;
-                }
+                // hours and minutes; any other type enables it again.
+                daysEntry.IsEnabled = taskTypePicker.SelectedIndex != 2;
             }
             else
             { 
@@ -313,8 +310,8 @@ namespace Zentatec
                     return;
                 }
 
-                // Validate Project
-                if (projectTypePicker2.SelectedIndex == 0)
+                // Validate Project (-1 when the project list did not load)
+                if (projectTypePicker2.SelectedIndex <= 0)
                 {
                     LBLErrorTType.Text = "";
                     LBLErrorProject.Text = "Please select a relevant project";
@@ -412,10 +409,10 @@ namespace Zentatec
                 // Validate Entry Format
                 if (allFieldsCorrectType)
                 {
-                    // Regex.IsMatch throws on null, so an untouched days field is set to "0"
-                    // before IsValidTimeEntry reads it. For meetings the field is disabled and
-                    // stays empty until this point.
-                    if (daysEntry.Text == null)
+                    // Regex.IsMatch throws on null and rejects "", so an untouched or cleared days
+                    // field is set to "0" before IsValidTimeEntry reads it. For meetings the field
+                    // is disabled and stays empty until this point.
+                    if (string.IsNullOrEmpty(daysEntry.Text))
                     {
                         daysEntry.Text = Convert.ToString(0);
                     }
@@ -461,10 +458,10 @@ namespace Zentatec
                     LBLErrorEst.Text = "";
 
                     // Proceed with API call or any other required action
-                    bool isNewTask = _projectTask == null;
-                    // When _projectTask is reused from an earlier submit, isNewTask is false and
-                    // the existing object is overwritten field by field.
-                    _projectTask = _projectTask ?? new ProjectTask();
+                    bool isNewTask = true;
+                    // Every Add creates a task, so each submit starts from a new object rather than
+                    // the one sent by an earlier submit.
+                    _projectTask = new ProjectTask();
 
                     // Handle project selection and task update
                     var companyProject = projectTypePicker2.SelectedItem as Project;
@@ -538,6 +535,7 @@ namespace Zentatec
                         if (response.IsError() && isMeetingTaskResponse == false)
                         {
                             Console.WriteLine("Error: " + response.Message);
+                            LBLErrorEst.Text = "An error occurred while creating the task. Please try again.";
                         }
                         else
                         {
