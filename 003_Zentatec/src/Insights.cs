@@ -197,9 +197,19 @@ namespace Zentatec
                     var companyId = userSession.CompanyId;
                     var response = await new ApiService().Productivity(token, companyId, selectedDate.Date, id,userTimezone);
 
+                    // An answer for a date that is no longer the picked one is dropped, so a slow
+                    // earlier request cannot overwrite the chart of the newer date.
+                    if (selectedDate.Date != weekPicker.Date?.Date)
+                    {
+                        return;
+                    }
+
                     if (response.IsError())
                     {
+                        // The cards are cleared with the chart, so no figures of an earlier date
+                        // stay under the new one.
                         ResetChart();
+                        ShowNoDataMessage();
                         return;
                     }
 
