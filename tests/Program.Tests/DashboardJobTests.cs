@@ -102,6 +102,67 @@ public class DashboardJobTests
         }
     }
 
+    /// <summary>The user signs in on another machine and takes the session over, so the client's token is revoked.</summary>
+    static void SignInElsewhere(Portal portal, string email, string password)
+    {
+        using var http = new HttpClient();
+        var answer = http.PostAsync($"http://127.0.0.1:{portal.Port}/api/client-login-mac", new StringContent(
+            $"{{\"email\":\"{email}\",\"password\":\"{password}\",\"macAddress\":\"0A:1B:2C:3D:4E:5F\",\"isForceLogoutDevices\":\"true\"}}",
+            System.Text.Encoding.UTF8, "application/json")).Result;
+        Assert.True(answer.IsSuccessStatusCode);
+    }
+
+    [Fact]
+    public void Z7_DayViewInTheCompanyZoneWithAnEmptyFirstProject()
+    {
+        // A company zone whose day is not this machine's (UTC) day at this hour.
+        string zone = DateTime.UtcNow.Hour >= 10 ? "Pacific/Kiritimati" : "Pacific/Pago_Pago";
+        DateTime companyToday = TimeZoneInfo.ConvertTime(DateTime.UtcNow, TimeZoneInfo.FindSystemTimeZoneById(zone)).Date;
+        var seed = JsonNode.Parse(Portal.DefaultSeed)!;
+        seed["company"]!["timezone"] = zone;
+        int Start(DateTime day) => 25200 + (int)day.DayOfWeek * 1800;
+        var en = CultureInfo.InvariantCulture;
+        var shifts = new JsonArray();
+        for (DateTime day = companyToday; day < companyToday.AddDays(7); day = day.AddDays(1))
+            shifts.Add(JsonNode.Parse($"{{\"shiftStart\":{{\"day\":\"{day.ToString("ddd", en)}\",\"time\":{Start(day)}}},\"shiftEnd\":{{\"day\":\"{day.ToString("ddd", en)}\",\"time\":{Start(day) + 32400}}},\"minWorkHours\":8}}"));
+        seed["users"]![0]!["workSchedule"]!["shifts"] = shifts;
+        // Every task of the first project is overdue, so its Current tab is empty at start.
+        foreach (var task in seed["projects"]![0]!["tasks"]!.AsArray()) task!["dueInDays"] = -3;
+        using var portal = Portal.Start(seed.ToJsonString());
+        using var client = SignIn(portal, "nimal@example.com", "Nimal@2024", "Nimal Perera");
+
+        // Today's shift is the one of the company's day.
+        int at = See(client, $"ShiftInTime: {DateTime.MinValue.AddSeconds(Start(companyToday)).ToString("hh:mm tt", en)}");
+
+        // The picker goes on changing the list, back to the first project too.
+        client.Send("pick ProjectDropdown Mobile App");
+        at = See(client, "Label: Login screen", at);
+        client.Send("tap Previous");
+        at = See(client, "Label: Crash report review", at);
+        client.Send("pick ProjectDropdown Website Redesign");
+        at = See(client, "Label: Landing page layout", at);
+
+        // Completing the running task stops its timer: the new day view's tabs are free.
+        client.Send("pick ProjectDropdown Mobile App");
+        at = See(client, "Label: Crash report review", at);
+        client.Send("tap miniplay.png");
+        at = See(client, "ImageButton: minipause.png", at);
+        client.Send("tap tick.png");
+        at = See(client, "MessageLabel: Are you sure to mark this task as completed?", at);
+        client.Send("tap OK, Mark as Completed");
+        int put = portal.WaitFor("task-spent-time task=tsk-22 user=usr-1 spentTime=");
+        Assert.Contains("hasCompleted=true", portal.Output[put..]);
+        at = See(client, "=== PopupPageSuccess over", at);
+        client.Send("tap Close");
+        client.Send("tap Previous");
+        at = See(client, "Label: Landing page layout", at);
+
+        // Signed in elsewhere meanwhile: the attendance request fails and the day shows none.
+        SignInElsewhere(portal, "nimal@example.com", "Nimal@2024");
+        client.Send($"date datePicker {DateTime.UtcNow.Date.AddDays(-1):yyyy-MM-dd}");
+        See(client, "ActualInTime: -", at);
+    }
+
     [Fact]
     public void Z8_TasksPlayPauseCompleteAndGuard()
     {
@@ -170,6 +231,12 @@ public class DashboardJobTests
                 client.Send("tap Add");
                 at = See(client, message, at);
             }
+            // Back from Meetings to an offline task, the days can be entered again.
+            client.Send("pick taskTypePicker Meetings");
+            client.Send("pick taskTypePicker Offline/Manual Task");
+            at = See(client, "Entry daysEntry: [1]", at);
+            // A cleared days field counts as no days.
+            client.Send("type daysEntry");
             client.Send("type minutesEntry 30");
             client.Send("tap Add");
             See(client, "MessageLabel: The Offline/Manual task has been created successfully");
@@ -195,6 +262,28 @@ public class DashboardJobTests
             // The new task is in its project.
             client.Send("tap rotateImage");
             See(client, "Label: Write release notes");
+
+            // Signed in elsewhere meanwhile: the portal refuses the task and the page says so.
+            client.Send("tap AddTaskImg");
+            at = See(client, "Picker projectTypePicker2: Select a Project of [Select a Project, Website Redesign, Mobile App]", at);
+            SignInElsewhere(portal, "nimal@example.com", "Nimal@2024");
+            client.Send("pick taskTypePicker Offline/Manual Task");
+            client.Send("pick projectTypePicker2 Website Redesign");
+            client.Send("type LBLtitle Update screenshots");
+            client.Send("type hoursEntry 1");
+            client.Send("type minutesEntry 0");
+            client.Send("tap Add");
+            at = See(client, "An error occurred while creating the task. Please try again.", at);
+            // The project list cannot load now: the page asks for a project instead of sending none.
+            client.Send("tap Cancel");
+            client.Send("tap AddTaskImg");
+            at = See(client, "=== AddTask over", at);
+            client.Send("pick taskTypePicker Offline/Manual Task");
+            client.Send("type LBLtitle Update screenshots");
+            client.Send("type hoursEntry 1");
+            client.Send("type minutesEntry 0");
+            client.Send("tap Add");
+            See(client, "Please select a relevant project", at);
         }
 
         using (var client = SignIn(portal, "ruwan@example.com", "Ruwan@2024", "Ruwan Fernando"))

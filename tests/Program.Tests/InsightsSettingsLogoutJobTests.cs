@@ -45,6 +45,17 @@ public class InsightsSettingsLogoutJobTests
         client.Send($"date datePicker {day}");
         WaitForScreen(client, s => s.Contains($"DatePicker datePicker: {day}") && !s.Contains("LBLPnoData"));
         portal.WaitFor("GET /api/reports/application-activity 200");
+
+        // Signed in on another machine meanwhile, the request for the next day fails: the cards
+        // are cleared with the chart instead of keeping the earlier day's figures.
+        client.Send($"date weekPicker {day}");
+        at = client.WaitFor("ProductivityValue: 71.0%", from: at);
+        using var http = new HttpClient();
+        Assert.True(http.PostAsync($"http://127.0.0.1:{portal.Port}/api/client-login-mac", new StringContent(
+            "{\"email\":\"nimal@example.com\",\"password\":\"Nimal@2024\",\"macAddress\":\"0A:1B:2C:3D:4E:5F\",\"isForceLogoutDevices\":\"true\"}",
+            System.Text.Encoding.UTF8, "application/json")).Result.IsSuccessStatusCode);
+        client.Send($"date weekPicker {DateTime.Parse(day).AddDays(-1):yyyy-MM-dd}");
+        client.WaitFor("ProductivityValue: 0%", from: at);
     }
 
     [Fact]
