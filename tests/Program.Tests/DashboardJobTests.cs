@@ -134,17 +134,23 @@ public class DashboardJobTests
         // Today's shift is the one of the company's day.
         int at = See(client, $"ShiftInTime: {DateTime.MinValue.AddSeconds(Start(companyToday)).ToString("hh:mm tt", en)}");
 
-        // The picker goes on changing the list, back to the first project too.
+        // The picker goes on changing the list, back to the first project too. Each change waits
+        // until the list's loading calls are answered, since a rebuild started meanwhile is dropped.
+        portal.WaitQuiet();
         client.Send("pick ProjectDropdown Mobile App");
         at = See(client, "Label: Login screen", at);
+        portal.WaitQuiet();
         client.Send("tap Previous");
         at = See(client, "Label: Crash report review", at);
+        portal.WaitQuiet();
         client.Send("pick ProjectDropdown Website Redesign");
         at = See(client, "Label: Landing page layout", at);
 
-        // Completing the running task stops its timer: the new day view's tabs are free.
+        // Completing the running task stops its timer: the tabs are free again afterwards.
+        portal.WaitQuiet();
         client.Send("pick ProjectDropdown Mobile App");
         at = See(client, "Label: Crash report review", at);
+        portal.WaitQuiet();
         client.Send("tap miniplay.png");
         at = See(client, "ImageButton: minipause.png", at);
         client.Send("tap tick.png");
@@ -154,8 +160,10 @@ public class DashboardJobTests
         Assert.Contains("hasCompleted=true", portal.Output[put..]);
         at = See(client, "=== PopupPageSuccess over", at);
         client.Send("tap Close");
-        client.Send("tap Previous");
-        at = See(client, "Label: Landing page layout", at);
+        at = See(client, "=== Dashboard ===", at);
+        portal.WaitQuiet();
+        client.Send("tap Current");
+        at = See(client, "Label: Login screen", at);
 
         // Signed in elsewhere meanwhile: the attendance request fails and the day shows none.
         SignInElsewhere(portal, "nimal@example.com", "Nimal@2024");
