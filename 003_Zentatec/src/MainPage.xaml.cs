@@ -74,6 +74,8 @@ public partial class MainPage : ContentPage
         }
 
         (Application.Current as App)?.startPeriodicTimer();
+        // The work timer runs from each sign-in; only the first NavBar of the app starts it.
+        SharedTimer.StartTimer();
         if (StateStorage.GetCurrentStateAsBool("isNewUser") == true)
         {
             await Shell.Current.GoToAsync("//ChangePassword");

@@ -253,7 +253,8 @@ public class DashboardJobTests
             See(client, "=== Dashboard ===");
 
             client.Send("tap AddTaskImg");
-            See(client, "=== AddTask over");
+            // The project list loads after the page opens; a pick before it has no item to take.
+            See(client, "Picker projectTypePicker2: Select a Project of [Select a Project, Website Redesign, Mobile App]", client.Output.Length);
             client.Send("pick taskTypePicker Meetings");
             client.Send("pick projectTypePicker2 Mobile App");
             See(client, "Picker projectTypePicker2: Mobile App of [Select a Project, Website Redesign, Mobile App]");
@@ -272,6 +273,7 @@ public class DashboardJobTests
             See(client, "Label: Write release notes");
 
             // Signed in elsewhere meanwhile: the portal refuses the task and the page says so.
+            at = client.Output.Length;
             client.Send("tap AddTaskImg");
             at = See(client, "Picker projectTypePicker2: Select a Project of [Select a Project, Website Redesign, Mobile App]", at);
             SignInElsewhere(portal, "nimal@example.com", "Nimal@2024");

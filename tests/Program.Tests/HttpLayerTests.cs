@@ -127,7 +127,7 @@ public class HttpLayerTests : IDisposable
         Assert.StartsWith("Network error: ", response.Message);
     }
 
-    // The version sent to the portal keeps MAJOR.MINOR.BUILD; a two-part version is refused.
+    // The version sent to the portal keeps MAJOR.MINOR.BUILD; a version with fewer parts is refused.
     // App's constructor needs the MAUI platform, so the method is called on an unconstructed App.
     [Fact]
     public void NormalizeVersionKeepsThreePartsAndRefusesTwo()
@@ -136,6 +136,8 @@ public class HttpLayerTests : IDisposable
 
         Assert.Equal("3.0.1", app.NormalizeVersion("3.0.1.0"));
         Assert.Throws<ArgumentException>(() => app.NormalizeVersion("3.0"));
+        // A one-part version is refused the same way, not read past its end.
+        Assert.Throws<ArgumentException>(() => app.NormalizeVersion("3"));
     }
 
     // The minutely accuracy check keeps the server clock's offset from the PC clock while the
