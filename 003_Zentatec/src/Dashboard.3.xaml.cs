@@ -117,7 +117,8 @@ public partial class Dashboard : ContentPage
             // Shift times are seconds past midnight in company time, so today's shift is the one of
             // the company's current day, which can differ from this machine's day.
             var today = TimeZoneInfo.ConvertTime(DateTime.UtcNow, companyTimeZone).DayOfWeek.ToString();
-            bool todayFound = false;
+            // The flag describes this load, not an earlier one.
+            shiftFoundForToday = false;
            
             foreach (var item in shifts)
             {
@@ -135,7 +136,7 @@ public partial class Dashboard : ContentPage
                 raw = item.GetProperty("minWorkHours");
                 // minWorkHours keeps the value from the last shift read up to today's shift, so it is
                 // today's minimum when one was found.
-                if (!todayFound) minWorkHours = raw.GetInt32();
+                if (!shiftFoundForToday) minWorkHours = raw.GetInt32();
                 // Convert Unix timestamp to DateTime
                 DateTime startTime = DateTimeOffset.FromUnixTimeSeconds(startTimeUnix).UtcDateTime;
                 DateTime endTime = DateTimeOffset.FromUnixTimeSeconds(endTimeUnix).UtcDateTime;
@@ -149,7 +150,7 @@ public partial class Dashboard : ContentPage
 
                 // SHIFT_OUT is overwritten on every pass up to today's shift, so it ends up holding
                 // the end of today's shift when one was found; else the default is stored below.
-                if (!todayFound) StateStorage.Set("SHIFT_OUT", shiftEndFormatted);
+                if (!shiftFoundForToday) StateStorage.Set("SHIFT_OUT", shiftEndFormatted);
                 // Store the shift data for the day
                 shiftsData[day] = (ShiftStart: shiftStartFormatted, ShiftEnd: shiftEndFormatted);
 
@@ -157,17 +158,14 @@ public partial class Dashboard : ContentPage
                 string todayShort = today.Substring(0, 3); // This gives "Sun"
 
                 // Set output labels for shift
-                if (!todayFound && day == todayShort)
+                if (!shiftFoundForToday && day == todayShort)
                 {
                     ShiftInTime.Text = shiftStartFormatted;
                     shiftOutTime.Text = shiftEndFormatted;
                     shiftFoundForToday = true;
-                    todayFound = true;
                 }
             }
-            // Both flags describe this load, not an earlier one.
-            shiftFoundForToday = todayFound;
-            isDefaultShift = !todayFound;
+            isDefaultShift = !shiftFoundForToday;
             // No entry matched today, so the company default times are shown instead.
             if (!shiftFoundForToday)
             {
