@@ -4,6 +4,10 @@ using System.ComponentModel;
 using System.Runtime.CompilerServices;
 using System.Text;
 using System.Text.Json;
+using Microsoft.Maui.Controls.Internals;
+using Microsoft.Maui.Layouts;
+using System.IO.Pipes;
+using Microsoft.Maui.Storage;
 
 namespace Zentatec;
 
