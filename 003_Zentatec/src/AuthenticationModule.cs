@@ -65,10 +65,10 @@ namespace Zentatec
                     {
                         JsonElement root = document.RootElement;
                         bool error = root.GetProperty("error").GetBoolean();
-                        StatusCode status1 = (StatusCode)root.GetProperty("status").GetInt32();
+                        StatusCode statusCode = (StatusCode)root.GetProperty("status").GetInt32();
                         string message = root.GetProperty("message").GetString();
                         JsonElement data = root.GetProperty("data");
-                        return new Response(error, status1, message, data);
+                        return new Response(error, statusCode, message, data);
                     }
                 }
 
@@ -376,10 +376,10 @@ namespace Zentatec
                     {
                         JsonElement root = document.RootElement;
                         bool error = root.GetProperty("error").GetBoolean();
-                        StatusCode status1 = (StatusCode)root.GetProperty("status").GetInt32();
+                        StatusCode statusCode = (StatusCode)root.GetProperty("status").GetInt32();
                         string message = root.GetProperty("message").GetString();
                         JsonElement data = root.GetProperty("data");
-                        return new Response(error, status1, message, data);
+                        return new Response(error, statusCode, message, data);
                     }
                 }
 
@@ -726,10 +726,10 @@ namespace Zentatec
                     {
                         JsonElement root = document.RootElement;
                         bool error = root.GetProperty("error").GetBoolean();
-                        StatusCode status1 = (StatusCode)root.GetProperty("status").GetInt32();
+                        StatusCode statusCode = (StatusCode)root.GetProperty("status").GetInt32();
                         string message = root.GetProperty("message").GetString();
                         JsonElement data = root.GetProperty("data");
-                        return new Response(error, status1, message, data);
+                        return new Response(error, statusCode, message, data);
                     }
                 }
 
@@ -922,10 +922,10 @@ namespace Zentatec
                     {
                         JsonElement root = document.RootElement;
                         bool error = root.GetProperty("error").GetBoolean();
-                        StatusCode status1 = (StatusCode)root.GetProperty("status").GetInt32();
+                        StatusCode statusCode = (StatusCode)root.GetProperty("status").GetInt32();
                         string message = root.GetProperty("message").GetString();
                         JsonElement data = root.GetProperty("data");
-                        return new Response(error, status1, message, data);
+                        return new Response(error, statusCode, message, data);
                     }
                 }
                 // The background service stops only when the logout API succeeds; on an API error
@@ -939,10 +939,10 @@ namespace Zentatec
                 {
                     JsonElement root = document.RootElement;
                     bool error = root.GetProperty("error").GetBoolean();
-                    StatusCode status2 = (StatusCode)root.GetProperty("status").GetInt32();
+                    StatusCode statusCode = (StatusCode)root.GetProperty("status").GetInt32();
                     string message = root.GetProperty("message").GetString();
                     JsonElement data = root.GetProperty("data");
-                    return new Response(error, status2, message, data);
+                    return new Response(error, statusCode, message, data);
                 }
             }
             catch (Exception)
