@@ -900,13 +900,13 @@ namespace Zentatec
                 BreakReason? Reason = null;
                 // The STOP log is recorded and offline status sent before the logout API call, so
                 // the server sees the user offline even if logout itself then fails.
-                Response response1 = await WorkStatusUtility.RecordWorkStatusLogAsync(today, status, Reason);
+                Response workStatusLogResponse = await WorkStatusUtility.RecordWorkStatusLogAsync(today, status, Reason);
                 ApiService httpService = new ApiService();
                 await httpService.sendUserStatus(userId, "offline");
                 // On logout this rewrites the document from whatever is still in StateStorage, so
                 // a remembered session remains in the file.
                 WriteXmlDocument();
-                if (response1.IsError())
+                if (workStatusLogResponse.IsError())
                 {
                     PopupPage alert = new PopupPage("ERROR","");
                     await App.Current.MainPage.Navigation.PushModalAsync(alert);
