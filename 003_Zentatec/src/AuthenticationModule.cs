@@ -934,8 +934,7 @@ namespace Zentatec
                 app?.stopBackgroundService();
 
                 // Process response data
-                var resultData = response.Data;
-                using (JsonDocument document = JsonDocument.Parse(resultData.ToString()))
+                using (JsonDocument document = JsonDocument.Parse(response.Data.ToString()))
                 {
                     JsonElement root = document.RootElement;
                     bool error = root.GetProperty("error").GetBoolean();
