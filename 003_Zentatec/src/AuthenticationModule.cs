@@ -639,17 +639,17 @@ namespace Zentatec
             {
                 ApiService httpRequestCaller = new ApiService();
 
-                Response forgetPasswordReq = await httpRequestCaller.CallUserChangePassword(inputdatas);
-                if (forgetPasswordReq.IsError())
+                Response changePasswordResponse = await httpRequestCaller.CallUserChangePassword(inputdatas);
+                if (changePasswordResponse.IsError())
                 {
-                    return forgetPasswordReq;
+                    return changePasswordResponse;
                 }
 
                 // Extract data from API response
-                JToken.Parse(forgetPasswordReq.Data.ToString());
-                if (!string.IsNullOrEmpty(forgetPasswordReq.Message))
+                JToken.Parse(changePasswordResponse.Data.ToString());
+                if (!string.IsNullOrEmpty(changePasswordResponse.Message))
                 {
-                    return forgetPasswordReq;
+                    return changePasswordResponse;
                 }
                 return new Response(false, StatusCode.SUCCESS, "Password has been reset successfully.");
             }
