@@ -985,11 +985,11 @@ namespace Zentatec
                     // The MAC is taken from the interface holding that IPv4 address, formatted
                     // upper-case with colons, e.g. "00:1A:2B:3C:4D:5E"; with no match or an error
                     // the all-zero form is used.
-                    var firstMacAddress = NetworkInterface.GetAllNetworkInterfaces()
+                    var networkInterface = NetworkInterface.GetAllNetworkInterfaces()
                                                           .FirstOrDefault(nic => nic.GetIPProperties().UnicastAddresses
                                                                                 .Any(addr => addr.Address.ToString() == ipAddress));
-                    macAddress = firstMacAddress != null
-                                 ? BitConverter.ToString(firstMacAddress.GetPhysicalAddress().GetAddressBytes()).Replace("-", ":").ToUpper()
+                    macAddress = networkInterface != null
+                                 ? BitConverter.ToString(networkInterface.GetPhysicalAddress().GetAddressBytes()).Replace("-", ":").ToUpper()
                                  : "00:00:00:00:00:00";
                 }
                 catch
