@@ -687,7 +687,7 @@ namespace Zentatec
                 throw new InvalidOperationException("Data token not found in response data");
             }
             
-            CompanyConfiguration companyconfiguration = new CompanyConfiguration
+            return new CompanyConfiguration
         {
             Id = dataToken["id"]?.ToString(),
             AppIdleTime = dataToken["appIdleTime"]?.ToObject<int>() ?? 0,
@@ -702,9 +702,6 @@ namespace Zentatec
             ActiveSilentTracking = dataToken["activeSilentTracking"]?.ToObject<int>() == 1,
             IdleGracePeriod = dataToken["idleGracePeriod"]?.ToObject<int>() ?? 0
         };
-
-
-            return companyconfiguration;
         }
 
         /// <summary>
