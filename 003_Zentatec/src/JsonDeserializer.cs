@@ -17,12 +17,11 @@ public class JsonDeserializer
             // Reasons arrive as a string holding a JSON array, hence the second parse.
             var breakReasonsString = breakReasonsElement.GetString();
             var breakReasons = JsonSerializer.Deserialize<List<BreakReason>>(breakReasonsString);
-            CompanyConfiguration result = new CompanyConfiguration()
+            return new CompanyConfiguration()
             {
                 AllowUsersToAddBreakReasons = allowUsersToAddBreakReasons,
                 BreakReasons = breakReasons
             };
-            return result;
         }
         // Without break reasons the setting is still returned, with BreakReasons null.
         return new CompanyConfiguration() { AllowUsersToAddBreakReasons = allowUsersToAddBreakReasons };
