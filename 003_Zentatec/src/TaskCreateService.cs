@@ -31,8 +31,7 @@ namespace Zentatec
             else if (_projectTask.type == "MEETING_TASK_TYPE")
             {
                 // Throws NullReferenceException if no USER_SESSION is stored.
-                var companyId = userSession.CompanyId;
-                _projectTask.companyId = companyId;
+                _projectTask.companyId = userSession.CompanyId;
                 ApiService api = new ApiService();
                 response = await api.CreateMeetingTask(_projectTask);
                 if (response.IsError())
