@@ -42,8 +42,7 @@ namespace Zentatec
             }
             catch (Exception ex) when (ex is InvalidOperationException || ex is FormatException)
             {
-                string message = $"Either username or password value is not a valid type of string";
-                return new Response(true, StatusCode.VALIDATION_ERROR, message);
+                return new Response(true, StatusCode.VALIDATION_ERROR, $"Either username or password value is not a valid type of string");
             }
 
 
