@@ -45,7 +45,7 @@ namespace Zentatec
             string logMessage = $"[{DateTime.UtcNow:yyyy-MM-dd HH:mm:ss}] " +
                     $"API Endpoint: {string.Join("/", request.PathSegments)}\n" +
                     $"Method: {request.HttpMethod}\n" +
-                    $"Request Body: {RedactSecrets(request.Body?.ToString())}\n" +
+                    $"Request Body: {RedactSecrets(request.Body)}\n" +
                     $"Duration: {duration.TotalMilliseconds} ms\n" +
                     $"-------------------------------------------\n";
 
