@@ -1009,9 +1009,7 @@ namespace Zentatec
                     httpRequest.AddHeader("Authorization", "Bearer " + token);
 
                     // Send the API request using the HttpAdapter
-                    Response apiResponse = await HttpAdapter.RequestAsync(httpRequest);
-
-                    return apiResponse;
+                    return await HttpAdapter.RequestAsync(httpRequest);
                 }
 
                 return new Response(true, StatusCode.NOT_FOUND, "Configuration file not found.");
@@ -1068,8 +1066,7 @@ namespace Zentatec
                     httpRequest.AddHeader("Authorization", "Bearer " + token);
 
                     // Send the API request using the HttpAdapter
-                    Response apiResponse = await HttpAdapter.RequestAsync(httpRequest);
-                    return apiResponse;
+                    return await HttpAdapter.RequestAsync(httpRequest);
                 }
 
                 return new Response(true, StatusCode.NOT_FOUND, "Configuration file not found.");
