@@ -45,7 +45,7 @@ namespace Zentatec
             string logMessage = $"[{DateTime.UtcNow:yyyy-MM-dd HH:mm:ss}] " +
                     $"API Endpoint: {string.Join("/", request.PathSegments)}\n" +
                     $"Method: {request.HttpMethod}\n" +
-                    $"Request Body: {RedactSecrets(request.Body?.ToString())}\n" +
+                    $"Request Body: {RedactSecrets(request.Body)}\n" +
                     $"Duration: {duration.TotalMilliseconds} ms\n" +
                     $"-------------------------------------------\n";
 
@@ -1009,9 +1009,7 @@ namespace Zentatec
                     httpRequest.AddHeader("Authorization", "Bearer " + token);
 
                     // Send the API request using the HttpAdapter
-                    Response apiResponse = await HttpAdapter.RequestAsync(httpRequest);
-
-                    return apiResponse;
+                    return await HttpAdapter.RequestAsync(httpRequest);
                 }
 
                 return new Response(true, StatusCode.NOT_FOUND, "Configuration file not found.");
@@ -1068,8 +1066,7 @@ namespace Zentatec
                     httpRequest.AddHeader("Authorization", "Bearer " + token);
 
                     // Send the API request using the HttpAdapter
-                    Response apiResponse = await HttpAdapter.RequestAsync(httpRequest);
-                    return apiResponse;
+                    return await HttpAdapter.RequestAsync(httpRequest);
                 }
 
                 return new Response(true, StatusCode.NOT_FOUND, "Configuration file not found.");

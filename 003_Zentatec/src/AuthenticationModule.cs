@@ -65,10 +65,10 @@ namespace Zentatec
                     {
                         JsonElement root = document.RootElement;
                         bool error = root.GetProperty("error").GetBoolean();
-                        StatusCode status1 = (StatusCode)root.GetProperty("status").GetInt32();
+                        StatusCode statusCode = (StatusCode)root.GetProperty("status").GetInt32();
                         string message = root.GetProperty("message").GetString();
                         JsonElement data = root.GetProperty("data");
-                        return new Response(error, status1, message, data);
+                        return new Response(error, statusCode, message, data);
                     }
                 }
 
@@ -376,10 +376,10 @@ namespace Zentatec
                     {
                         JsonElement root = document.RootElement;
                         bool error = root.GetProperty("error").GetBoolean();
-                        StatusCode status1 = (StatusCode)root.GetProperty("status").GetInt32();
+                        StatusCode statusCode = (StatusCode)root.GetProperty("status").GetInt32();
                         string message = root.GetProperty("message").GetString();
                         JsonElement data = root.GetProperty("data");
-                        return new Response(error, status1, message, data);
+                        return new Response(error, statusCode, message, data);
                     }
                 }
 
@@ -639,17 +639,17 @@ namespace Zentatec
             {
                 ApiService httpRequestCaller = new ApiService();
 
-                Response forgetPasswordReq = await httpRequestCaller.CallUserChangePassword(inputdatas);
-                if (forgetPasswordReq.IsError())
+                Response changePasswordResponse = await httpRequestCaller.CallUserChangePassword(inputdatas);
+                if (changePasswordResponse.IsError())
                 {
-                    return forgetPasswordReq;
+                    return changePasswordResponse;
                 }
 
                 // Extract data from API response
-                JToken.Parse(forgetPasswordReq.Data.ToString());
-                if (!string.IsNullOrEmpty(forgetPasswordReq.Message))
+                JToken.Parse(changePasswordResponse.Data.ToString());
+                if (!string.IsNullOrEmpty(changePasswordResponse.Message))
                 {
-                    return forgetPasswordReq;
+                    return changePasswordResponse;
                 }
                 return new Response(false, StatusCode.SUCCESS, "Password has been reset successfully.");
             }
@@ -687,7 +687,7 @@ namespace Zentatec
                 throw new InvalidOperationException("Data token not found in response data");
             }
             
-            CompanyConfiguration companyconfiguration = new CompanyConfiguration
+            return new CompanyConfiguration
         {
             Id = dataToken["id"]?.ToString(),
             AppIdleTime = dataToken["appIdleTime"]?.ToObject<int>() ?? 0,
@@ -702,9 +702,6 @@ namespace Zentatec
             ActiveSilentTracking = dataToken["activeSilentTracking"]?.ToObject<int>() == 1,
             IdleGracePeriod = dataToken["idleGracePeriod"]?.ToObject<int>() ?? 0
         };
-
-
-            return companyconfiguration;
         }
 
         /// <summary>
@@ -726,10 +723,10 @@ namespace Zentatec
                     {
                         JsonElement root = document.RootElement;
                         bool error = root.GetProperty("error").GetBoolean();
-                        StatusCode status1 = (StatusCode)root.GetProperty("status").GetInt32();
+                        StatusCode statusCode = (StatusCode)root.GetProperty("status").GetInt32();
                         string message = root.GetProperty("message").GetString();
                         JsonElement data = root.GetProperty("data");
-                        return new Response(error, status1, message, data);
+                        return new Response(error, statusCode, message, data);
                     }
                 }
 
@@ -900,13 +897,13 @@ namespace Zentatec
                 BreakReason? Reason = null;
                 // The STOP log is recorded and offline status sent before the logout API call, so
                 // the server sees the user offline even if logout itself then fails.
-                Response response1 = await WorkStatusUtility.RecordWorkStatusLogAsync(today, status, Reason);
+                Response workStatusLogResponse = await WorkStatusUtility.RecordWorkStatusLogAsync(today, status, Reason);
                 ApiService httpService = new ApiService();
                 await httpService.sendUserStatus(userId, "offline");
                 // On logout this rewrites the document from whatever is still in StateStorage, so
                 // a remembered session remains in the file.
                 WriteXmlDocument();
-                if (response1.IsError())
+                if (workStatusLogResponse.IsError())
                 {
                     PopupPage alert = new PopupPage("ERROR","");
                     await App.Current.MainPage.Navigation.PushModalAsync(alert);
@@ -922,10 +919,10 @@ namespace Zentatec
                     {
                         JsonElement root = document.RootElement;
                         bool error = root.GetProperty("error").GetBoolean();
-                        StatusCode status1 = (StatusCode)root.GetProperty("status").GetInt32();
+                        StatusCode statusCode = (StatusCode)root.GetProperty("status").GetInt32();
                         string message = root.GetProperty("message").GetString();
                         JsonElement data = root.GetProperty("data");
-                        return new Response(error, status1, message, data);
+                        return new Response(error, statusCode, message, data);
                     }
                 }
                 // The background service stops only when the logout API succeeds; on an API error
@@ -934,15 +931,14 @@ namespace Zentatec
                 app?.stopBackgroundService();
 
                 // Process response data
-                var resultData = response.Data;
-                using (JsonDocument document = JsonDocument.Parse(resultData.ToString()))
+                using (JsonDocument document = JsonDocument.Parse(response.Data.ToString()))
                 {
                     JsonElement root = document.RootElement;
                     bool error = root.GetProperty("error").GetBoolean();
-                    StatusCode status2 = (StatusCode)root.GetProperty("status").GetInt32();
+                    StatusCode statusCode = (StatusCode)root.GetProperty("status").GetInt32();
                     string message = root.GetProperty("message").GetString();
                     JsonElement data = root.GetProperty("data");
-                    return new Response(error, status2, message, data);
+                    return new Response(error, statusCode, message, data);
                 }
             }
             catch (Exception)
@@ -986,11 +982,11 @@ namespace Zentatec
                     // The MAC is taken from the interface holding that IPv4 address, formatted
                     // upper-case with colons, e.g. "00:1A:2B:3C:4D:5E"; with no match or an error
                     // the all-zero form is used.
-                    var firstMacAddress = NetworkInterface.GetAllNetworkInterfaces()
+                    var networkInterface = NetworkInterface.GetAllNetworkInterfaces()
                                                           .FirstOrDefault(nic => nic.GetIPProperties().UnicastAddresses
                                                                                 .Any(addr => addr.Address.ToString() == ipAddress));
-                    macAddress = firstMacAddress != null
-                                 ? BitConverter.ToString(firstMacAddress.GetPhysicalAddress().GetAddressBytes()).Replace("-", ":").ToUpper()
+                    macAddress = networkInterface != null
+                                 ? BitConverter.ToString(networkInterface.GetPhysicalAddress().GetAddressBytes()).Replace("-", ":").ToUpper()
                                  : "00:00:00:00:00:00";
                 }
                 catch
