@@ -203,12 +203,12 @@ public partial class Settings : ContentPage
             {
                 LBLworkNF.IsVisible = true;
                 // Retrieve the current state values
-                var job = StateStorage.GetCurrentState<string>("COMPANY_DEFAULT_SHIFT_IN");
-                var joh = StateStorage.GetCurrentState<string>("COMPANY_DEFAULT_SHIFT_OUT");
+                var defaultShiftIn = StateStorage.GetCurrentState<string>("COMPANY_DEFAULT_SHIFT_IN");
+                var defaultShiftOut = StateStorage.GetCurrentState<string>("COMPANY_DEFAULT_SHIFT_OUT");
 
                 // Parse the retrieved values to integers
-                int shiftInSeconds = int.Parse(job);
-                int shiftOutSeconds = int.Parse(joh);
+                int shiftInSeconds = int.Parse(defaultShiftIn);
+                int shiftOutSeconds = int.Parse(defaultShiftOut);
 
                 // Convert seconds to TimeSpan
                 TimeSpan shiftInTimeSpan = TimeSpan.FromSeconds(shiftInSeconds);
