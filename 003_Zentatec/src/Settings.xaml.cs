@@ -194,7 +194,7 @@ public partial class Settings : ContentPage
             }
             // Check if the response contains the "No work schedules found!" message or if the work schedule data is empty `{}`
             string? contentWork;
-            JsonElement contentPallearData, contentData;
+            JsonElement innerData, contentData;
             JsonElement data = response.getData();
             contentWork = data.ToString();
             // When there is no schedule, the company default shift is shown. Execution then
@@ -236,7 +236,7 @@ public partial class Settings : ContentPage
             var jsonContent = JsonSerializer.Deserialize<JsonElement>(contentWork);
             // Rows are built only when both "data" and "workSchedule" exist. Otherwise the table
             // keeps its earlier contents.
-            if (jsonContent.TryGetProperty("data", out contentPallearData) && contentPallearData.TryGetProperty("workSchedule", out contentData))
+            if (jsonContent.TryGetProperty("data", out innerData) && innerData.TryGetProperty("workSchedule", out contentData))
             {
                 // Extract schedule name
                 var scheduleName = contentData.GetProperty("name");
