@@ -134,8 +134,8 @@ public partial class Settings : ContentPage
                 var logout = new Popupconfirm();
                 await logout.ResponseLogut();
                 await Application.Current.MainPage.Navigation.PushModalAsync(new MainPage());
-                NavBar navBar1 = new NavBar();
-                navBar1.SetLoade();
+                NavBar navBar = new NavBar();
+                navBar.SetLoade();
             });
             await Application.Current.MainPage.Navigation.PushModalAsync(popupPage);
 
@@ -655,21 +655,21 @@ public partial class Settings : ContentPage
                 if (errorMSG.Contains("Bad Request"))
                 {
                     errorMSG = "Somthing went wrong. Please try again.";
-                    PopupPage popupPartialClock = new PopupPage(errorMSG, "Logout Failed");
+                    PopupPage popupPage = new PopupPage(errorMSG, "Logout Failed");
                     // Show Popup Page
-                    await this.Navigation.PushModalAsync(popupPartialClock);
+                    await this.Navigation.PushModalAsync(popupPage);
                 } else
                 {
-                    PopupPage popupPartialClock = new PopupPage(errorMSG, "Logout Failed");
+                    PopupPage popupPage = new PopupPage(errorMSG, "Logout Failed");
                     // Show Popup Page
-                    await this.Navigation.PushModalAsync(popupPartialClock);
+                    await this.Navigation.PushModalAsync(popupPage);
                 }
             }
         }
         catch (Exception e)
         {
-            PopupPage popupPartialClock = new PopupPage(e.Message.ToString(), "Error accured");
-            await this.Navigation.PushModalAsync(popupPartialClock);
+            PopupPage popupPage = new PopupPage(e.Message.ToString(), "Error accured");
+            await this.Navigation.PushModalAsync(popupPage);
         }
     }
 }
