@@ -107,7 +107,7 @@ namespace Zentatec
             var __rowDefinition1 = new global::Microsoft.Maui.Controls.RowDefinition();
             var __rowDefinition2 = new global::Microsoft.Maui.Controls.RowDefinition();
             var __rowDefinition3 = new global::Microsoft.Maui.Controls.RowDefinition();
-            var __DiagnosticsExample_NavBar = new global::Zentatec.NavBar();
+            var __navBar1 = new global::Zentatec.NavBar();
             var __rowDefinition9 = new global::Microsoft.Maui.Controls.RowDefinition();
             var __rowDefinition10 = new global::Microsoft.Maui.Controls.RowDefinition();
             var __rowDefinition11 = new global::Microsoft.Maui.Controls.RowDefinition();
@@ -202,9 +202,9 @@ namespace Zentatec
         __main2_grid1.transientNamescope = scope_0;
         nameScope.RegisterName("main2", __main2_grid1);
         if (__main2_grid1.StyleId == null) __main2_grid1.StyleId = "main2";
-        __DiagnosticsExample_NavBar.transientNamescope = scope_0;
-        nameScope.RegisterName("NavBarInstance", __DiagnosticsExample_NavBar);
-        if (__DiagnosticsExample_NavBar.StyleId == null) __DiagnosticsExample_NavBar.StyleId = "NavBarInstance";
+        __navBar1.transientNamescope = scope_0;
+        nameScope.RegisterName("NavBarInstance", __navBar1);
+        if (__navBar1.StyleId == null) __navBar1.StyleId = "NavBarInstance";
         __settingPageProfileInfo1.transientNamescope = scope_0;
         nameScope.RegisterName("settingPageProfileInfo", __settingPageProfileInfo1);
         if (__settingPageProfileInfo1.StyleId == null) __settingPageProfileInfo1.StyleId = "settingPageProfileInfo";
@@ -318,7 +318,7 @@ namespace Zentatec
         if (__collectionView1.StyleId == null) __collectionView1.StyleId = "workingScheduleTable";
         __boxView3.transientNamescope = scope_0;
         
-        NavBarInstance = __DiagnosticsExample_NavBar;
+        NavBarInstance = __navBar1;
         LBLEmail = __label2;
         LBLName2 = __label1;
         IMGUser = __image1;
@@ -355,9 +355,9 @@ namespace Zentatec
         ((global::Microsoft.Maui.Controls.RowDefinitionCollection)__main2_grid1.GetValue(global::Microsoft.Maui.Controls.Grid.RowDefinitionsProperty)).Add(__rowDefinition2);
         __rowDefinition3.SetValue(global::Microsoft.Maui.Controls.RowDefinition.HeightProperty, global::Microsoft.Maui.GridLength.Star);
         ((global::Microsoft.Maui.Controls.RowDefinitionCollection)__main2_grid1.GetValue(global::Microsoft.Maui.Controls.Grid.RowDefinitionsProperty)).Add(__rowDefinition3);
-        __DiagnosticsExample_NavBar.SetValue(global::Microsoft.Maui.Controls.Grid.RowProperty, 0);
-        __DiagnosticsExample_NavBar.SetValue(global::Microsoft.Maui.Controls.View.MarginProperty, new global::Microsoft.Maui.Thickness(0, 0, 0, -21));
-        __main2_grid1.Children.Add(__DiagnosticsExample_NavBar);
+        __navBar1.SetValue(global::Microsoft.Maui.Controls.Grid.RowProperty, 0);
+        __navBar1.SetValue(global::Microsoft.Maui.Controls.View.MarginProperty, new global::Microsoft.Maui.Thickness(0, 0, 0, -21));
+        __main2_grid1.Children.Add(__navBar1);
         __settingPageProfileInfo1.SetValue(global::Microsoft.Maui.Controls.Grid.RowProperty, 1);
         __settingPageProfileInfo1.SetValue(global::Microsoft.Maui.Controls.Layout.PaddingProperty, new global::Microsoft.Maui.Thickness(20, -50, 0, 0));
         __rowDefinition9.SetValue(global::Microsoft.Maui.Controls.RowDefinition.HeightProperty, global::Microsoft.Maui.GridLength.Auto);
