@@ -145,7 +145,7 @@ public partial class Settings : ContentPage {
     /// <summary>
     /// Carries what InitializeComponent hands to the shift list's template and builds each row.
     /// </summary>
-    private class hp {
+    private class ShiftDayTemplateLoader {
         public global::Microsoft.Maui.Controls.Internals.NameScope _scope0, _scope1, _scope2, _scope3, _scope4, _scope5, _scope6, _scope7, _scope8, _scope9;
         public global::Microsoft.Maui.Controls.Internals.NameScope _scope10, _scope11, _scope12, _scope13, _scope14, _scope15, _scope16, _scope17, _scope18, _scope19;
         public global::Microsoft.Maui.Controls.Internals.NameScope _scope20, _scope21, _scope22, _scope23, _scope24, _scope25, _scope26, _scope27, _scope28, _scope29;
