@@ -122,7 +122,7 @@ public partial class Settings : ContentPage {
 
             // Stacks the row grid above a divider, so the template's root is this layout rather
             // than the grid.
-            var column1111StackLayout = new StackLayout { };
+            var rowStackLayout = new StackLayout { };
             // Cell position comes from Grid.SetColumn, not from the order children are added. This
             // order only sets which child draws on top.
             template.Children.Add(shiftDayDayStackLayout);
@@ -133,12 +133,12 @@ public partial class Settings : ContentPage {
 
             // A one-unit line under every row. The right margin of 20 stops it short of the right
             // edge.
-            var numOfDaysFrame = new BoxView {HeightRequest = 1, Color = Color.FromArgb("#EAECF0"), Margin = new Thickness(0, 0, 20, 0), HorizontalOptions = LayoutOptions.FillAndExpand };
+            var rowDivider = new BoxView {HeightRequest = 1, Color = Color.FromArgb("#EAECF0"), Margin = new Thickness(0, 0, 20, 0), HorizontalOptions = LayoutOptions.FillAndExpand };
 
-            column1111StackLayout.Children.Add(template);
-            column1111StackLayout.Children.Add(numOfDaysFrame);
+            rowStackLayout.Children.Add(template);
+            rowStackLayout.Children.Add(rowDivider);
 
-            return column1111StackLayout;
+            return rowStackLayout;
         });
     }
 
