@@ -15,7 +15,7 @@ public partial class Settings : ContentPage {
             // each.
             shiftDayColumnDefinition.SetBinding(ColumnDefinition.WidthProperty, new Binding("ShiftDayColumnWidth"));
 
-            var template = new Grid {
+            var rowGrid = new Grid {
                 ColumnDefinitions = {
                             shiftDayColumnDefinition,
                             new ColumnDefinition { Width = new GridLength(2, GridUnitType.Star) },
@@ -125,17 +125,17 @@ public partial class Settings : ContentPage {
             var rowStackLayout = new StackLayout { };
             // Cell position comes from Grid.SetColumn, not from the order children are added. This
             // order only sets which child draws on top.
-            template.Children.Add(shiftDayDayStackLayout);
-            template.Children.Add(shiftStackLayout);
-            template.Children.Add(shiftStartStackLayout);
-            template.Children.Add(shiftEndStackLayout);
-            template.Children.Add(workingHoursStackLayout);
+            rowGrid.Children.Add(shiftDayDayStackLayout);
+            rowGrid.Children.Add(shiftStackLayout);
+            rowGrid.Children.Add(shiftStartStackLayout);
+            rowGrid.Children.Add(shiftEndStackLayout);
+            rowGrid.Children.Add(workingHoursStackLayout);
 
             // A one-unit line under every row. The right margin of 20 stops it short of the right
             // edge.
             var rowDivider = new BoxView {HeightRequest = 1, Color = Color.FromArgb("#EAECF0"), Margin = new Thickness(0, 0, 20, 0), HorizontalOptions = LayoutOptions.FillAndExpand };
 
-            rowStackLayout.Children.Add(template);
+            rowStackLayout.Children.Add(rowGrid);
             rowStackLayout.Children.Add(rowDivider);
 
             return rowStackLayout;
