@@ -293,9 +293,9 @@ public partial class ChangePassword : ContentPage
     public bool ValidateChangePasswordForm()
     {
         string oldpassword = opass.Text;
-        string newpassword = cpass.Text;
-        string confirmpassword = npass.Text;
-        if (!newpassword.Equals(confirmpassword))
+        string confirmpassword = cpass.Text;
+        string newpassword = npass.Text;
+        if (!confirmpassword.Equals(newpassword))
         {
             Newpass.Text = "New Password is required";
             Newpass.IsVisible = true;
