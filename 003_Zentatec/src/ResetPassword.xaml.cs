@@ -58,13 +58,13 @@ public partial class ResetPassword : ContentPage
         var showloader = new loader();
 
         var email = emailvalue.Text;
-        var c = IsValidEmail(email);
+        var emailIsValid = IsValidEmail(email);
         // A whitespace-only value passes this check but fails IsValidEmail, so it shows "Invalid
         // email address." rather than "Email is required.".
         if (!string.IsNullOrEmpty(email) )
         {
             validater.IsVisible = false;
-            if (c)
+            if (emailIsValid)
             {
 
                 // The email is stored before the request is sent, so it stays stored even if the
@@ -161,7 +161,7 @@ public partial class ResetPassword : ContentPage
    {
        // Check if the user field is empty
        var email = emailvalue.Text;
-       var emails = IsValidEmail(email);
+       var emailIsValid = IsValidEmail(email);
        if (string.IsNullOrEmpty(email))
        {
            // Handle empty input here
@@ -172,7 +172,7 @@ public partial class ResetPassword : ContentPage
 
        }
 
-       else if (!emails)
+       else if (!emailIsValid)
        {
            validater.IsVisible = true;
            validater.Text = "Invalid email address.";
