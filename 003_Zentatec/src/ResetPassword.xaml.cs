@@ -116,7 +116,7 @@ public partial class ResetPassword : ContentPage
                         AppState.Instance.PopupMessage =
                             "Password reset successful! Please login with your new password.";
                         AppState.Instance.PopupHeader = "Password Reset Successful";
-                        var successMessage = new PopupPageSuccess(
+                        var successPopup = new PopupPageSuccess(
                             AppState.Instance.PopupMessage,
                             AppState.Instance.PopupHeader,
                             "Back to Login"
@@ -124,7 +124,7 @@ public partial class ResetPassword : ContentPage
                         try
                         {
                             await showloader.Close();
-                            await this.Navigation.PushModalAsync(successMessage);
+                            await this.Navigation.PushModalAsync(successPopup);
                             return;
                         }
                         catch (Exception ) { }
