@@ -295,8 +295,7 @@ namespace Dalmenix.Presentation.ViewModel
         public static string GetUserDocumentPath()
         {
             string documentPath = Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments);
-            string DocumentPath = Path.Combine(documentPath, "Dalmenix Client", "source.xml");
-            return DocumentPath;
+            return Path.Combine(documentPath, "Dalmenix Client", "source.xml");
         }
 
         /// <summary>
