@@ -166,8 +166,7 @@ namespace Dalmenix.Presentation.ViewModel
             }
             catch (Exception ex)
             {
-                Response errorResponse = new Response(true, StatusCode.APPLICATION_ERROR, ex.Message);
-                return errorResponse;
+                return new Response(true, StatusCode.APPLICATION_ERROR, ex.Message);
             }
         }
 
@@ -201,8 +200,7 @@ namespace Dalmenix.Presentation.ViewModel
             }
             catch (Exception ex)
             {
-                Response errorResponse = new Response(true, StatusCode.APPLICATION_ERROR, ex.Message);
-                return errorResponse;
+                return new Response(true, StatusCode.APPLICATION_ERROR, ex.Message);
             }
         }
 
@@ -258,8 +256,7 @@ namespace Dalmenix.Presentation.ViewModel
             }
             catch (Exception ex)
             {
-                Response errorResponse = new Response(true, StatusCode.APPLICATION_ERROR, ex.Message);
-                return errorResponse;
+                return new Response(true, StatusCode.APPLICATION_ERROR, ex.Message);
             }
         }
 
@@ -283,8 +280,7 @@ namespace Dalmenix.Presentation.ViewModel
             }
             catch (Exception ex)
             {
-                Response errorResponse = new Response(true, StatusCode.APPLICATION_ERROR, ex.Message);
-                return errorResponse;
+                return new Response(true, StatusCode.APPLICATION_ERROR, ex.Message);
             }
         }
 
@@ -354,8 +350,7 @@ namespace Dalmenix.Presentation.ViewModel
                         {
                             return response;
                         }
-                        Response SuccessResponse = new Response(false, StatusCode.SUCCESS, "Successfully changed password");
-                        return SuccessResponse;
+                        return new Response(false, StatusCode.SUCCESS, "Successfully changed password");
                     }
                 }
 
@@ -366,8 +361,7 @@ namespace Dalmenix.Presentation.ViewModel
             {
                 // The exception message is replaced with a fixed text, so callers see the same
                 // message whatever failed.
-                Response errorResponse = new Response(true, StatusCode.APPLICATION_ERROR, "Error occurred while changing initial password");
-                return errorResponse;
+                return new Response(true, StatusCode.APPLICATION_ERROR, "Error occurred while changing initial password");
             }
         }
 
