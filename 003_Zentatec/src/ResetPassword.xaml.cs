@@ -58,13 +58,13 @@ public partial class ResetPassword : ContentPage
         var showloader = new loader();
 
         var email = emailvalue.Text;
-        var c = IsValidEmail(email);
+        var emailIsValid = IsValidEmail(email);
         // A whitespace-only value passes this check but fails IsValidEmail, so it shows "Invalid
         // email address." rather than "Email is required.".
         if (!string.IsNullOrEmpty(email) )
         {
             validater.IsVisible = false;
-            if (c)
+            if (emailIsValid)
             {
 
                 // The email is stored before the request is sent, so it stays stored even if the
@@ -116,7 +116,7 @@ public partial class ResetPassword : ContentPage
                         AppState.Instance.PopupMessage =
                             "Password reset successful! Please login with your new password.";
                         AppState.Instance.PopupHeader = "Password Reset Successful";
-                        var successMessage = new PopupPageSuccess(
+                        var successPopup = new PopupPageSuccess(
                             AppState.Instance.PopupMessage,
                             AppState.Instance.PopupHeader,
                             "Back to Login"
@@ -124,7 +124,7 @@ public partial class ResetPassword : ContentPage
                         try
                         {
                             await showloader.Close();
-                            await this.Navigation.PushModalAsync(successMessage);
+                            await this.Navigation.PushModalAsync(successPopup);
                             return;
                         }
                         catch (Exception ) { }
@@ -161,7 +161,7 @@ public partial class ResetPassword : ContentPage
    {
        // Check if the user field is empty
        var email = emailvalue.Text;
-       var emails = IsValidEmail(email);
+       var emailIsValid = IsValidEmail(email);
        if (string.IsNullOrEmpty(email))
        {
            // Handle empty input here
@@ -172,7 +172,7 @@ public partial class ResetPassword : ContentPage
 
        }
 
-       else if (!emails)
+       else if (!emailIsValid)
        {
            validater.IsVisible = true;
            validater.Text = "Invalid email address.";

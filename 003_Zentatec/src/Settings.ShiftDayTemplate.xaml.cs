@@ -15,7 +15,7 @@ public partial class Settings : ContentPage {
             // each.
             shiftDayColumnDefinition.SetBinding(ColumnDefinition.WidthProperty, new Binding("ShiftDayColumnWidth"));
 
-            var template = new Grid {
+            var rowGrid = new Grid {
                 ColumnDefinitions = {
                             shiftDayColumnDefinition,
                             new ColumnDefinition { Width = new GridLength(2, GridUnitType.Star) },
@@ -122,30 +122,30 @@ public partial class Settings : ContentPage {
 
             // Stacks the row grid above a divider, so the template's root is this layout rather
             // than the grid.
-            var column1111StackLayout = new StackLayout { };
+            var rowStackLayout = new StackLayout { };
             // Cell position comes from Grid.SetColumn, not from the order children are added. This
             // order only sets which child draws on top.
-            template.Children.Add(shiftDayDayStackLayout);
-            template.Children.Add(shiftStackLayout);
-            template.Children.Add(shiftStartStackLayout);
-            template.Children.Add(shiftEndStackLayout);
-            template.Children.Add(workingHoursStackLayout);
+            rowGrid.Children.Add(shiftDayDayStackLayout);
+            rowGrid.Children.Add(shiftStackLayout);
+            rowGrid.Children.Add(shiftStartStackLayout);
+            rowGrid.Children.Add(shiftEndStackLayout);
+            rowGrid.Children.Add(workingHoursStackLayout);
 
             // A one-unit line under every row. The right margin of 20 stops it short of the right
             // edge.
-            var numOfDaysFrame = new BoxView {HeightRequest = 1, Color = Color.FromArgb("#EAECF0"), Margin = new Thickness(0, 0, 20, 0), HorizontalOptions = LayoutOptions.FillAndExpand };
+            var rowDivider = new BoxView {HeightRequest = 1, Color = Color.FromArgb("#EAECF0"), Margin = new Thickness(0, 0, 20, 0), HorizontalOptions = LayoutOptions.FillAndExpand };
 
-            column1111StackLayout.Children.Add(template);
-            column1111StackLayout.Children.Add(numOfDaysFrame);
+            rowStackLayout.Children.Add(rowGrid);
+            rowStackLayout.Children.Add(rowDivider);
 
-            return column1111StackLayout;
+            return rowStackLayout;
         });
     }
 
     /// <summary>
     /// Carries what InitializeComponent hands to the shift list's template and builds each row.
     /// </summary>
-    private class hp {
+    private class ShiftDayTemplateLoader {
         public global::Microsoft.Maui.Controls.Internals.NameScope _scope0, _scope1, _scope2, _scope3, _scope4, _scope5, _scope6, _scope7, _scope8, _scope9;
         public global::Microsoft.Maui.Controls.Internals.NameScope _scope10, _scope11, _scope12, _scope13, _scope14, _scope15, _scope16, _scope17, _scope18, _scope19;
         public global::Microsoft.Maui.Controls.Internals.NameScope _scope20, _scope21, _scope22, _scope23, _scope24, _scope25, _scope26, _scope27, _scope28, _scope29;

@@ -134,8 +134,8 @@ public partial class Settings : ContentPage
                 var logout = new Popupconfirm();
                 await logout.ResponseLogut();
                 await Application.Current.MainPage.Navigation.PushModalAsync(new MainPage());
-                NavBar navBar1 = new NavBar();
-                navBar1.SetLoade();
+                NavBar navBar = new NavBar();
+                navBar.SetLoade();
             });
             await Application.Current.MainPage.Navigation.PushModalAsync(popupPage);
 
@@ -194,7 +194,7 @@ public partial class Settings : ContentPage
             }
             // Check if the response contains the "No work schedules found!" message or if the work schedule data is empty `{}`
             string? contentWork;
-            JsonElement contentPallearData, contentData;
+            JsonElement innerData, contentData;
             JsonElement data = response.getData();
             contentWork = data.ToString();
             // When there is no schedule, the company default shift is shown. Execution then
@@ -203,12 +203,12 @@ public partial class Settings : ContentPage
             {
                 LBLworkNF.IsVisible = true;
                 // Retrieve the current state values
-                var job = StateStorage.GetCurrentState<string>("COMPANY_DEFAULT_SHIFT_IN");
-                var joh = StateStorage.GetCurrentState<string>("COMPANY_DEFAULT_SHIFT_OUT");
+                var defaultShiftIn = StateStorage.GetCurrentState<string>("COMPANY_DEFAULT_SHIFT_IN");
+                var defaultShiftOut = StateStorage.GetCurrentState<string>("COMPANY_DEFAULT_SHIFT_OUT");
 
                 // Parse the retrieved values to integers
-                int shiftInSeconds = int.Parse(job);
-                int shiftOutSeconds = int.Parse(joh);
+                int shiftInSeconds = int.Parse(defaultShiftIn);
+                int shiftOutSeconds = int.Parse(defaultShiftOut);
 
                 // Convert seconds to TimeSpan
                 TimeSpan shiftInTimeSpan = TimeSpan.FromSeconds(shiftInSeconds);
@@ -236,7 +236,7 @@ public partial class Settings : ContentPage
             var jsonContent = JsonSerializer.Deserialize<JsonElement>(contentWork);
             // Rows are built only when both "data" and "workSchedule" exist. Otherwise the table
             // keeps its earlier contents.
-            if (jsonContent.TryGetProperty("data", out contentPallearData) && contentPallearData.TryGetProperty("workSchedule", out contentData))
+            if (jsonContent.TryGetProperty("data", out innerData) && innerData.TryGetProperty("workSchedule", out contentData))
             {
                 // Extract schedule name
                 var scheduleName = contentData.GetProperty("name");
@@ -655,21 +655,21 @@ public partial class Settings : ContentPage
                 if (errorMSG.Contains("Bad Request"))
                 {
                     errorMSG = "Somthing went wrong. Please try again.";
-                    PopupPage popupPartialClock = new PopupPage(errorMSG, "Logout Failed");
+                    PopupPage popupPage = new PopupPage(errorMSG, "Logout Failed");
                     // Show Popup Page
-                    await this.Navigation.PushModalAsync(popupPartialClock);
+                    await this.Navigation.PushModalAsync(popupPage);
                 } else
                 {
-                    PopupPage popupPartialClock = new PopupPage(errorMSG, "Logout Failed");
+                    PopupPage popupPage = new PopupPage(errorMSG, "Logout Failed");
                     // Show Popup Page
-                    await this.Navigation.PushModalAsync(popupPartialClock);
+                    await this.Navigation.PushModalAsync(popupPage);
                 }
             }
         }
         catch (Exception e)
         {
-            PopupPage popupPartialClock = new PopupPage(e.Message.ToString(), "Error accured");
-            await this.Navigation.PushModalAsync(popupPartialClock);
+            PopupPage popupPage = new PopupPage(e.Message.ToString(), "Error accured");
+            await this.Navigation.PushModalAsync(popupPage);
         }
     }
 }
