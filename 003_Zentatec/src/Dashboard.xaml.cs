@@ -186,8 +186,8 @@ public partial class Dashboard : ContentPage, INotifyPropertyChanged
                 if (SharedTaskTimer.IsTimerRunning(taskId))
                 {                   
                   DateTime now = DateTime.Now;
-                    var startTimes = SharedTaskTimer.GetStartTime(taskId)?? null;
-                    var elapsed = (now - startTimes).Value;
+                    var taskStartTime = SharedTaskTimer.GetStartTime(taskId)?? null;
+                    var elapsed = (now - taskStartTime).Value;
                     // Elapsed time is advanced inside SharedTaskTimer before reading it back for
                     // the label, so the label shows the updated value.
                     SharedTaskTimer.UpdateElapsedTime(taskId);
@@ -423,8 +423,8 @@ public partial class Dashboard : ContentPage, INotifyPropertyChanged
         // The selected date is at local midnight, so the Unix seconds reflect local midnight
         // converted to UTC.
         long attendanceDate = new DateTimeOffset(selectedDate).ToUnixTimeSeconds();
-        var response0 = await UpdateAttendanceDate(attendanceDate);
-        int statusCode = (int)response0.StatusCode;
+        var response = await UpdateAttendanceDate(attendanceDate);
+        int statusCode = (int)response.StatusCode;
     }
     private async void TapGestureRecognizer_Tapped_1(object sender, TappedEventArgs e)
     {
@@ -513,8 +513,8 @@ public partial class Dashboard : ContentPage, INotifyPropertyChanged
                         var taskDescription = task.TryGetProperty("taskDescription", out var descriptionProperty)
                                               ? descriptionProperty.GetString()
                                               : string.Empty;
-                        var taskspentTime = task.TryGetProperty("spentTime", out var sProperty)
-                                              ? sProperty.GetInt64()
+                        var taskspentTime = task.TryGetProperty("spentTime", out var spentTimeProperty)
+                                              ? spentTimeProperty.GetInt64()
                                               : 0;
                         var projectTask = new Tasks
                         {
