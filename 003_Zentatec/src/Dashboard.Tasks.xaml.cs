@@ -381,9 +381,9 @@ public partial class Dashboard : ContentPage
 
         Popupconfirm popupPage = new Popupconfirm(message, title, confirmButtonText, cancelButtonText);
         await Navigation.PushModalAsync(popupPage);
-        var x = await popupPage.GetUserResponseAsync();
+        var isConfirmed = await popupPage.GetUserResponseAsync();
         // Both the confirmed and the cancelled paths reach the refresh at the end of the method.
-        if (x)
+        if (isConfirmed)
         {
             await Navigation.PushModalAsync(showloader);
             // A running timer is stopped first, so the time since its last tick is sent and it no
@@ -408,10 +408,10 @@ public partial class Dashboard : ContentPage
             Response response = await apiService.ProjectTaskUpdate(tTaskId, savedToken, true, spentTimeInSeconds);
             if (response.IsError())
             {
-                string message1 = response.Message.Contains("Bad Request")
+                string errorMessage = response.Message.Contains("Bad Request")
                         ? "Task update failed due to a network issue or invalid request."
                         : "Unable to update task details. Please contact the administrator.";
-                PopupPage errorPopup = new PopupPage(message1, "Update Failed");
+                PopupPage errorPopup = new PopupPage(errorMessage, "Update Failed");
                 // The confirm popup and the loader are closed before the error popup is pushed, so
                 // the error is shown on top.
                 await popupPage.Close();
@@ -437,10 +437,10 @@ public partial class Dashboard : ContentPage
                 await showloader.Close();
             }
 
-            string message2 = "The task has been marked as complete and your progress has been saved.";
-            string title2 = "Task Successfully Completed";
+            string successMessage = "The task has been marked as complete and your progress has been saved.";
+            string successTitle = "Task Successfully Completed";
 
-            PopupPageSuccess success = new PopupPageSuccess(message2, title2, "Close");
+            PopupPageSuccess success = new PopupPageSuccess(successMessage, successTitle, "Close");
             await popupPage.Close();
             await showloader.Close();
             var page = new Dashboard();
