@@ -310,11 +310,10 @@ public partial class Dashboard : ContentPage
                 int spentTimeInSeconds = (int)_accumulatedTimes[taskId].TotalSeconds;
 
                 string savedToken = StateStorage.GetCurrentState<string>("sauthToken") ?? string.Empty;
-                string tTaskId = taskId;
 
                 ApiService apiService = new();
                 // false means the task is not being completed; only the spent time is updated.
-                Response response = await apiService.ProjectTaskUpdate(tTaskId, savedToken, false, spentTimeInSeconds);
+                Response response = await apiService.ProjectTaskUpdate(taskId, savedToken, false, spentTimeInSeconds);
                 // On failure the method returns here, so the icon and running flag are left as
                 // they were.
                 if (response.IsError())
@@ -401,11 +400,10 @@ public partial class Dashboard : ContentPage
             int spentTimeInSeconds = (int)_accumulatedTimes[taskId].TotalSeconds;
 
             string savedToken = StateStorage.GetCurrentState<string>("sauthToken") ?? string.Empty;
-            string tTaskId = taskId;
 
             ApiService apiService = new();
             // true marks the task as completed on the server.
-            Response response = await apiService.ProjectTaskUpdate(tTaskId, savedToken, true, spentTimeInSeconds);
+            Response response = await apiService.ProjectTaskUpdate(taskId, savedToken, true, spentTimeInSeconds);
             if (response.IsError())
             {
                 string errorMessage = response.Message.Contains("Bad Request")
