@@ -357,10 +357,9 @@ public partial class Dashboard : ContentPage
         button.WidthRequest = 30;
         button.HeightRequest = 30;
         string savedMasterAccountId = StateStorage.GetCurrentState<string>("suserId") ?? string.Empty;
-        string savedToken1 = StateStorage.GetCurrentState<string>("sauthToken") ?? string.Empty;
+        string authToken = StateStorage.GetCurrentState<string>("sauthToken") ?? string.Empty;
 
-        ApiService apiService1 = new ApiService();
-        Response projectTaskSettings = await apiService1.ProjectTask(savedMasterAccountId, savedToken1);
+        Response projectTaskSettings = await new ApiService().ProjectTask(savedMasterAccountId, authToken);
         if (projectTaskSettings.IsError()) { return; }
     }
 
@@ -450,10 +449,9 @@ public partial class Dashboard : ContentPage
         button.WidthRequest = 30;
         button.HeightRequest = 30;
         string savedMasterAccountId = StateStorage.GetCurrentState<string>("suserId") ?? string.Empty;
-        string savedToken1 = StateStorage.GetCurrentState<string>("sauthToken") ?? string.Empty;
+        string authToken = StateStorage.GetCurrentState<string>("sauthToken") ?? string.Empty;
 
-        ApiService apiService1 = new();
-        Response projectTaskSettings = await apiService1.ProjectTask(savedMasterAccountId, savedToken1);
+        Response projectTaskSettings = await new ApiService().ProjectTask(savedMasterAccountId, authToken);
         if (projectTaskSettings.IsError()) { return; }
     }
 
