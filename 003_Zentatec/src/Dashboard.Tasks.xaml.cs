@@ -605,10 +605,10 @@ public partial class Dashboard : ContentPage
         else
         {
             // Fallback source used only when the project list is null or empty.
-            var projectsTask = await GetProjectTaskDataAsync();
-            if (projectsTask != null && projectsTask.Any())
+            var projectTasks = await GetProjectTaskDataAsync();
+            if (projectTasks != null && projectTasks.Any())
             {
-                foreach (var project in projectsTask.Values)
+                foreach (var project in projectTasks.Values)
                 {
                     ProjectDropdown.Items.Add(project.ProjectTaskName);
                 }
