@@ -404,10 +404,9 @@ public partial class Dashboard : ContentPage
             // locally.
             int totalSeconds  = (int)_accumulatedTimes[taskID].TotalSeconds;
             string authToken = StateStorage.GetCurrentState<string>("sauthToken") ?? string.Empty;
-            string taskIdStr = taskID; // This should be taskID
 
             ApiService apiService = new();
-            Response response = await apiService.ProjectTaskUpdate(taskIdStr, authToken, false, totalSeconds);
+            Response response = await apiService.ProjectTaskUpdate(taskID, authToken, false, totalSeconds);
             if (response.IsError())
             {
                 // Determine error message
