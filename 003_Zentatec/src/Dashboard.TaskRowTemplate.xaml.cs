@@ -55,7 +55,7 @@ public partial class Dashboard : ContentPage
             };
             taskIdLabel.SetBinding(Label.TextProperty, new Binding("TaskId"));
 
-            var stackLayout = new HorizontalStackLayout
+            return new HorizontalStackLayout
             {
                 HorizontalOptions = LayoutOptions.Start,
                 VerticalOptions = LayoutOptions.Start,
@@ -75,7 +75,6 @@ public partial class Dashboard : ContentPage
                     }
                 }
             };
-            return stackLayout;
         });
     }
 }
