@@ -499,8 +499,7 @@ namespace Zentatec
                         // UTC on 5 March, not as local midnight.
                         DateTime date = new DateTime(dueDateDatePicker.Date.Value.Year,dueDateDatePicker.Date.Value.Month,dueDateDatePicker.Date.Value.Day, 0, 0, 0, 0, DateTimeKind.Utc);
                         DateTimeOffset offsetUtcTime = new DateTimeOffset(date);
-                        long dueDateLong2 = offsetUtcTime.ToUnixTimeSeconds();
-                        _projectTask.dueDate = dueDateLong2;
+                        _projectTask.dueDate = offsetUtcTime.ToUnixTimeSeconds();
                     }
 
                     var tasktype = taskTypePicker.SelectedItem?.ToString();
