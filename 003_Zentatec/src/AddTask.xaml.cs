@@ -98,18 +98,18 @@ namespace Zentatec
             var done = new TaskCompletionSource();
 
             // Measure the size of the popup content
-            var windowHeight = this.Content.Measure(this.Window.Width, this.Window.Height, MeasureFlags.IncludeMargins).Request.Height;
+            var contentHeight = this.Content.Measure(this.Window.Width, this.Window.Height, MeasureFlags.IncludeMargins).Request.Height;
 
             // Animate background fade out
             this.Animate("Background", v => this.Background = new SolidColorBrush(Colors.Black.WithAlpha((float)v)),
                 0.7, 0, 32, 350, Easing.CubicIn, (v, k) => this.Background = new SolidColorBrush(Colors.Black.WithAlpha(0f)));
 
             // Animate content slide down
-            this.Animate("Content", v => this.Content.TranslationY = (int)(windowHeight - v), windowHeight, 0, 16, 500, Easing.CubicInOut, (v, k) =>
+            this.Animate("Content", v => this.Content.TranslationY = (int)(contentHeight - v), contentHeight, 0, 16, 500, Easing.CubicInOut, (v, k) =>
             {
                 // The content is left off-screen before the task completes, so Close pops a page
                 // that is already hidden.
-                this.Content.TranslationY = windowHeight; // Ensure popup is off-screen
+                this.Content.TranslationY = contentHeight; // Ensure popup is off-screen
                 done.TrySetResult();
             });
 
