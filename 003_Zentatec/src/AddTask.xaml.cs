@@ -542,7 +542,7 @@ namespace Zentatec
                             if (isMeetingTask)
                             {
                                 // Handle Meeting Task popup
-                                bool isGoogleCalendarConnected = userSession.IsAllowOfflineTask;
+                                bool isOfflineTaskAllowed = userSession.IsAllowOfflineTask;
 
                                 var popupPage = new PopupPageSuccess2("The Meeting task has been created successfully!", "Success", async () =>
                                 {
