@@ -379,9 +379,9 @@ namespace Zentatec
                         return;
                     }
 
-                    // IsValidTimeEntry2 fails when either field has a non-digit or when both
+                    // IsValidHourMinuteEntry fails when either field has a non-digit or when both
                     // fields are zero, so a meeting with "0" hours and "00" minutes is rejected.
-                    if (!IsValidTimeEntry2(hoursEntry.Text, minutesEntry.Text))
+                    if (!IsValidHourMinuteEntry(hoursEntry.Text, minutesEntry.Text))
                     {
                         LBLErrorEst.Text = "Please enter the correct format";
                         ResetButtonState();
@@ -627,7 +627,7 @@ namespace Zentatec
             return IsNumeric(days) && IsNumeric(hours) && IsNumeric(minutes) && (!IsZero(days) || !IsZero(hours) || !IsZero(minutes));
         }
         
-        private bool IsValidTimeEntry2(string hours, string minutes)
+        private bool IsValidHourMinuteEntry(string hours, string minutes)
         {
             return IsNumeric(hours) && IsNumeric(minutes) && (!IsZero(hours) || !IsZero(minutes));
         }
