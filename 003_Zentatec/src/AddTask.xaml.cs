@@ -98,18 +98,18 @@ namespace Zentatec
             var done = new TaskCompletionSource();
 
             // Measure the size of the popup content
-            var windowHeight = this.Content.Measure(this.Window.Width, this.Window.Height, MeasureFlags.IncludeMargins).Request.Height;
+            var contentHeight = this.Content.Measure(this.Window.Width, this.Window.Height, MeasureFlags.IncludeMargins).Request.Height;
 
             // Animate background fade out
             this.Animate("Background", v => this.Background = new SolidColorBrush(Colors.Black.WithAlpha((float)v)),
                 0.7, 0, 32, 350, Easing.CubicIn, (v, k) => this.Background = new SolidColorBrush(Colors.Black.WithAlpha(0f)));
 
             // Animate content slide down
-            this.Animate("Content", v => this.Content.TranslationY = (int)(windowHeight - v), windowHeight, 0, 16, 500, Easing.CubicInOut, (v, k) =>
+            this.Animate("Content", v => this.Content.TranslationY = (int)(contentHeight - v), contentHeight, 0, 16, 500, Easing.CubicInOut, (v, k) =>
             {
                 // The content is left off-screen before the task completes, so Close pops a page
                 // that is already hidden.
-                this.Content.TranslationY = windowHeight; // Ensure popup is off-screen
+                this.Content.TranslationY = contentHeight; // Ensure popup is off-screen
                 done.TrySetResult();
             });
 
@@ -379,9 +379,9 @@ namespace Zentatec
                         return;
                     }
 
-                    // IsValidTimeEntry2 fails when either field has a non-digit or when both
+                    // IsValidHourMinuteEntry fails when either field has a non-digit or when both
                     // fields are zero, so a meeting with "0" hours and "00" minutes is rejected.
-                    if (!IsValidTimeEntry2(hoursEntry.Text, minutesEntry.Text))
+                    if (!IsValidHourMinuteEntry(hoursEntry.Text, minutesEntry.Text))
                     {
                         LBLErrorEst.Text = "Please enter the correct format";
                         ResetButtonState();
@@ -499,8 +499,7 @@ namespace Zentatec
                         // UTC on 5 March, not as local midnight.
                         DateTime date = new DateTime(dueDateDatePicker.Date.Value.Year,dueDateDatePicker.Date.Value.Month,dueDateDatePicker.Date.Value.Day, 0, 0, 0, 0, DateTimeKind.Utc);
                         DateTimeOffset offsetUtcTime = new DateTimeOffset(date);
-                        long dueDateLong2 = offsetUtcTime.ToUnixTimeSeconds();
-                        _projectTask.dueDate = dueDateLong2;
+                        _projectTask.dueDate = offsetUtcTime.ToUnixTimeSeconds();
                     }
 
                     var tasktype = taskTypePicker.SelectedItem?.ToString();
@@ -543,7 +542,7 @@ namespace Zentatec
                             if (isMeetingTask)
                             {
                                 // Handle Meeting Task popup
-                                bool isGoogleCalendarConnected = userSession.IsAllowOfflineTask;
+                                bool isOfflineTaskAllowed = userSession.IsAllowOfflineTask;
 
                                 var popupPage = new PopupPageSuccess2("The Meeting task has been created successfully!", "Success", async () =>
                                 {
@@ -628,7 +627,7 @@ namespace Zentatec
             return IsNumeric(days) && IsNumeric(hours) && IsNumeric(minutes) && (!IsZero(days) || !IsZero(hours) || !IsZero(minutes));
         }
         
-        private bool IsValidTimeEntry2(string hours, string minutes)
+        private bool IsValidHourMinuteEntry(string hours, string minutes)
         {
             return IsNumeric(hours) && IsNumeric(minutes) && (!IsZero(hours) || !IsZero(minutes));
         }

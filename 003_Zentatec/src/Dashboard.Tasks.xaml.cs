@@ -310,11 +310,10 @@ public partial class Dashboard : ContentPage
                 int spentTimeInSeconds = (int)_accumulatedTimes[taskId].TotalSeconds;
 
                 string savedToken = StateStorage.GetCurrentState<string>("sauthToken") ?? string.Empty;
-                string tTaskId = taskId;
 
                 ApiService apiService = new();
                 // false means the task is not being completed; only the spent time is updated.
-                Response response = await apiService.ProjectTaskUpdate(tTaskId, savedToken, false, spentTimeInSeconds);
+                Response response = await apiService.ProjectTaskUpdate(taskId, savedToken, false, spentTimeInSeconds);
                 // On failure the method returns here, so the icon and running flag are left as
                 // they were.
                 if (response.IsError())
@@ -358,10 +357,9 @@ public partial class Dashboard : ContentPage
         button.WidthRequest = 30;
         button.HeightRequest = 30;
         string savedMasterAccountId = StateStorage.GetCurrentState<string>("suserId") ?? string.Empty;
-        string savedToken1 = StateStorage.GetCurrentState<string>("sauthToken") ?? string.Empty;
+        string authToken = StateStorage.GetCurrentState<string>("sauthToken") ?? string.Empty;
 
-        ApiService apiService1 = new ApiService();
-        Response projectTaskSettings = await apiService1.ProjectTask(savedMasterAccountId, savedToken1);
+        Response projectTaskSettings = await new ApiService().ProjectTask(savedMasterAccountId, authToken);
         if (projectTaskSettings.IsError()) { return; }
     }
 
@@ -381,9 +379,9 @@ public partial class Dashboard : ContentPage
 
         Popupconfirm popupPage = new Popupconfirm(message, title, confirmButtonText, cancelButtonText);
         await Navigation.PushModalAsync(popupPage);
-        var x = await popupPage.GetUserResponseAsync();
+        var isConfirmed = await popupPage.GetUserResponseAsync();
         // Both the confirmed and the cancelled paths reach the refresh at the end of the method.
-        if (x)
+        if (isConfirmed)
         {
             await Navigation.PushModalAsync(showloader);
             // A running timer is stopped first, so the time since its last tick is sent and it no
@@ -401,17 +399,16 @@ public partial class Dashboard : ContentPage
             int spentTimeInSeconds = (int)_accumulatedTimes[taskId].TotalSeconds;
 
             string savedToken = StateStorage.GetCurrentState<string>("sauthToken") ?? string.Empty;
-            string tTaskId = taskId;
 
             ApiService apiService = new();
             // true marks the task as completed on the server.
-            Response response = await apiService.ProjectTaskUpdate(tTaskId, savedToken, true, spentTimeInSeconds);
+            Response response = await apiService.ProjectTaskUpdate(taskId, savedToken, true, spentTimeInSeconds);
             if (response.IsError())
             {
-                string message1 = response.Message.Contains("Bad Request")
+                string errorMessage = response.Message.Contains("Bad Request")
                         ? "Task update failed due to a network issue or invalid request."
                         : "Unable to update task details. Please contact the administrator.";
-                PopupPage errorPopup = new PopupPage(message1, "Update Failed");
+                PopupPage errorPopup = new PopupPage(errorMessage, "Update Failed");
                 // The confirm popup and the loader are closed before the error popup is pushed, so
                 // the error is shown on top.
                 await popupPage.Close();
@@ -437,10 +434,10 @@ public partial class Dashboard : ContentPage
                 await showloader.Close();
             }
 
-            string message2 = "The task has been marked as complete and your progress has been saved.";
-            string title2 = "Task Successfully Completed";
+            string successMessage = "The task has been marked as complete and your progress has been saved.";
+            string successTitle = "Task Successfully Completed";
 
-            PopupPageSuccess success = new PopupPageSuccess(message2, title2, "Close");
+            PopupPageSuccess success = new PopupPageSuccess(successMessage, successTitle, "Close");
             await popupPage.Close();
             await showloader.Close();
             var page = new Dashboard();
@@ -452,10 +449,9 @@ public partial class Dashboard : ContentPage
         button.WidthRequest = 30;
         button.HeightRequest = 30;
         string savedMasterAccountId = StateStorage.GetCurrentState<string>("suserId") ?? string.Empty;
-        string savedToken1 = StateStorage.GetCurrentState<string>("sauthToken") ?? string.Empty;
+        string authToken = StateStorage.GetCurrentState<string>("sauthToken") ?? string.Empty;
 
-        ApiService apiService1 = new();
-        Response projectTaskSettings = await apiService1.ProjectTask(savedMasterAccountId, savedToken1);
+        Response projectTaskSettings = await new ApiService().ProjectTask(savedMasterAccountId, authToken);
         if (projectTaskSettings.IsError()) { return; }
     }
 
@@ -609,10 +605,10 @@ public partial class Dashboard : ContentPage
         else
         {
             // Fallback source used only when the project list is null or empty.
-            var projectsTask = await GetProjectTaskDataAsync();
-            if (projectsTask != null && projectsTask.Any())
+            var projectTasks = await GetProjectTaskDataAsync();
+            if (projectTasks != null && projectTasks.Any())
             {
-                foreach (var project in projectsTask.Values)
+                foreach (var project in projectTasks.Values)
                 {
                     ProjectDropdown.Items.Add(project.ProjectTaskName);
                 }
