@@ -181,8 +181,8 @@ namespace Zentatec
                 loader loaderPage = new loader();
                 await loaderPage.Close();
 
-                var counter = Shell.Current.Navigation.ModalStack.OfType<loader>().FirstOrDefault();
-                counter?.ResumeLoader();
+                var modalLoader = Shell.Current.Navigation.ModalStack.OfType<loader>().FirstOrDefault();
+                modalLoader?.ResumeLoader();
 
 
                 // Send a signal to the backend via Websocket
