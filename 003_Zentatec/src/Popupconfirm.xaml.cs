@@ -485,23 +485,23 @@ public partial class Popupconfirm : ContentPage
             var response = await module.HandleUserLogout(Data);
             if (response.IsError())
             {
-                var Message = response.Message;
+                var errorMessage = response.Message;
                 // Any server message containing "Bad Request" is replaced by a generic text before
                 // it is shown.
-                if (Message.Contains("Bad Request"))
+                if (errorMessage.Contains("Bad Request"))
                 {
-                    Message = "Somthing went wrong. Please try again.";
-                    var popup = new PopupPage(Message, "Logout Failed");
+                    errorMessage = "Somthing went wrong. Please try again.";
+                    var popup = new PopupPage(errorMessage, "Logout Failed");
                     await Navigation.PushModalAsync(popup);
                     return;
                 }
-                var popup1 = new PopupPage(Message, "Logout Failed");
-                await Navigation.PushModalAsync(popup1);
+                var serverMessagePopup = new PopupPage(errorMessage, "Logout Failed");
+                await Navigation.PushModalAsync(serverMessagePopup);
             }
         }
         catch (Exception ex)
         {
-            var popup1 = new PopupPage(ex.Message.ToString(), "Error accured");
+            var popup = new PopupPage(ex.Message.ToString(), "Error accured");
 
         }
 
