@@ -738,8 +738,8 @@ public partial class Popupconfirm : ContentPage
 
     private async void TapGestureRecognizer_Tapped(object sender, Microsoft.Maui.Controls.TappedEventArgs e)
     {
-        loader W = new loader();
-        await Navigation.PushModalAsync(W);
+        loader showloader = new loader();
+        await Navigation.PushModalAsync(showloader);
     }
     /// <summary>
     /// Closes the application.
