@@ -106,12 +106,12 @@ public partial class NavBar : ContentView
         // The "hh" format shows only the hours part of the TimeSpan and drops whole days. For
         // example, 25:30:00 of elapsed time displays as 01:30:00.
         timerLabel.Text = SharedTimer.ElapsedTime.ToString(@"hh\:mm\:ss");
-        var currentUserData2 = StateStorage.GetCurrentState<string>("username");
-        if (currentUserData2 == null)
+        var username = StateStorage.GetCurrentState<string>("username");
+        if (username == null)
         {
-            currentUserData2 = null;
+            username = null;
         }
-        userNamemessage.Text = "Welcome back, " + currentUserData2 + "!";
+        userNamemessage.Text = "Welcome back, " + username + "!";
 
         // Only the first NavBar starts the shared timer; a later one keeps a paused timer paused
         // and shows its play icon.
