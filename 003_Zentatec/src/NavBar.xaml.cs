@@ -270,8 +270,8 @@ public partial class NavBar : ContentView
             ActiveTab = Tab.Insights;
             SaveActiveTabState();
             // Add new page
-            Insights newHomePage = new Insights();
-            await Navigation.PushModalAsync(newHomePage,false);
+            Insights insightsPage = new Insights();
+            await Navigation.PushModalAsync(insightsPage,false);
         }
     }
 
@@ -302,8 +302,8 @@ public partial class NavBar : ContentView
             ActiveTab = Tab.Settings;
             SaveActiveTabState();
             // Add new page
-            Settings newHomePage = new Settings();
-            await Navigation.PushModalAsync(newHomePage,false);
+            Settings settingsPage = new Settings();
+            await Navigation.PushModalAsync(settingsPage,false);
         }
     }
 
