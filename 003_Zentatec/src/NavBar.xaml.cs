@@ -342,10 +342,10 @@ public partial class NavBar : ContentView
         {
             // Timer is running, open the popup
             SharedTimer.StopTimer();
-            var currentState = StateStorage.GetCurrentState<CompanyConfiguration>("COMPANY_CONFIGURATION");
-            if (currentState != null)
+            var companyConfiguration = StateStorage.GetCurrentState<CompanyConfiguration>("COMPANY_CONFIGURATION");
+            if (companyConfiguration != null)
             {
-                var popup = new BreakReasonPopup(currentState, _workStatusUtility, this);
+                var popup = new BreakReasonPopup(companyConfiguration, _workStatusUtility, this);
                 await Microsoft.Maui.Controls.Application.Current.MainPage.Navigation.PushModalAsync(popup);
             }
             else
@@ -384,10 +384,10 @@ public partial class NavBar : ContentView
         {
             // Timer is running, open the popup
             SharedTimer.StopTimer();
-            var currentState = StateStorage.GetCurrentState<CompanyConfiguration>("COMPANY_CONFIGURATION");
-            if (currentState != null)
+            var companyConfiguration = StateStorage.GetCurrentState<CompanyConfiguration>("COMPANY_CONFIGURATION");
+            if (companyConfiguration != null)
             {
-                var popup = new BreakReasonPopup(currentState, _workStatusUtility, this);
+                var popup = new BreakReasonPopup(companyConfiguration, _workStatusUtility, this);
                 await Microsoft.Maui.Controls.Application.Current.MainPage.Navigation.PushModalAsync(popup);
             }
             else
