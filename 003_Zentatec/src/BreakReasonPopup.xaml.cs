@@ -138,7 +138,7 @@ public partial class BreakReasonPopup : ContentPage
             // Switching the navbar icons to "play" shows the timer as paused. This runs only after
             // the success dialog's action fires.
             _navBar.updatePlayPauseButtonImage("play.png");
-            _navBar.updatePlayPauseButtonImage2("play.png");
+            _navBar.setPlayButtonImage("play.png");
             await Application.Current.MainPage.Navigation.PopModalAsync();
             
            });

@@ -472,7 +472,7 @@ public partial class NavBar : ContentView
         });
     }
 
-    public void updatePlayPauseButtonImage2(string imageSource)
+    public void setPlayButtonImage(string imageSource)
     {
         playPauseButton.Source = "play.png";
     }
