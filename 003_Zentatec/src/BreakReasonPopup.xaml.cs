@@ -128,9 +128,9 @@ public partial class BreakReasonPopup : ContentPage
         if(breakReason!=null){
 
         
-        Response error = await WorkStatusUtility.RecordWorkStatusLogAsync(startTime, status, breakReason);
+        Response response = await WorkStatusUtility.RecordWorkStatusLogAsync(startTime, status, breakReason);
 
-        if(!error.IsError())
+        if(!response.IsError())
         // Display success message
         {PopupPageSuccess2 popup = new PopupPageSuccess2("Timer has been paused." , "Timer has been paused",
            async () =>
