@@ -71,7 +71,7 @@ public partial class PopupPage : ContentPage
         TaskCompletionSource done = new TaskCompletionSource();
 
         // This holds the measured content height and is used as the end offset of the slide-out.
-        double windowHeight = Content.Measure(Window.Width, Window.Height, MeasureFlags.IncludeMargins).Request.Height;
+        double contentHeight = Content.Measure(Window.Width, Window.Height, MeasureFlags.IncludeMargins).Request.Height;
         this.Animate("Background", v =>
         {
             Background = new SolidColorBrush(Colors.Black.WithAlpha((float)v));
@@ -82,10 +82,10 @@ public partial class PopupPage : ContentPage
 
         this.Animate("Content", v =>
         {
-            Content.TranslationY = (int)(windowHeight - v);
-        }, windowHeight, 0, 16, 500, Easing.CubicInOut, (v, k) =>
+            Content.TranslationY = (int)(contentHeight - v);
+        }, contentHeight, 0, 16, 500, Easing.CubicInOut, (v, k) =>
         {
-            Content.TranslationY = windowHeight;
+            Content.TranslationY = contentHeight;
             // TrySetResult does not throw if the finish callback fires more than once.
             done.TrySetResult();
         });
