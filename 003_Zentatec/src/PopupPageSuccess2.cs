@@ -105,7 +105,7 @@ namespace Zentatec
             var frameSize = Content.Measure(Window.Width, Window.Height, MeasureFlags.IncludeMargins);
 
             // This holds the measured content height, which is the distance the card slides down.
-            double windowHeight = frameSize.Request.Height;
+            double contentHeight = frameSize.Request.Height;
 
             // Animate the disappearance of the modal content
             this.Animate("Background",
@@ -123,15 +123,15 @@ namespace Zentatec
             // Reusing the "Content" handle on this page replaces any entry animation still running
             // under that name.
             this.Animate("Content",
-                callback: v => Content.TranslationY = (int)(windowHeight - v),
-                start: windowHeight,
+                callback: v => Content.TranslationY = (int)(contentHeight - v),
+                start: contentHeight,
                 end: 0,
                 rate: 16,
                 length: 500,
                 easing: Easing.CubicInOut,
                 finished: (v, k) =>
                 {
-                    Content.TranslationY = windowHeight;
+                    Content.TranslationY = contentHeight;
                     done.TrySetResult();
                 });
 
