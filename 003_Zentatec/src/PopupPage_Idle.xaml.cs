@@ -65,7 +65,7 @@ namespace Zentatec
         public Task PoppingOut()
         {
             var done = new TaskCompletionSource();
-            var windowHeight = Content.Measure(Window.Width, Window.Height, MeasureFlags.IncludeMargins).Request.Height;
+            var contentHeight = Content.Measure(Window.Width, Window.Height, MeasureFlags.IncludeMargins).Request.Height;
 
             this.Animate(
                 "Background",
@@ -75,8 +75,8 @@ namespace Zentatec
                 finished: (v, k) => this.Background = new SolidColorBrush(Colors.Black.WithAlpha(0f)));
             this.Animate(
                 "Content",
-                v => Content.TranslationY = (int)(windowHeight - v),
-                windowHeight,
+                v => Content.TranslationY = (int)(contentHeight - v),
+                contentHeight,
                 0,
                 16, 500, Easing.CubicInOut,
                 finished: (f, V) =>
@@ -84,7 +84,7 @@ namespace Zentatec
 
                     // Leaves the content offscreen, so it does not flash back into view before the
                     // page is removed.
-                    Content.TranslationY = windowHeight;
+                    Content.TranslationY = contentHeight;
                     done.TrySetResult();
                 });
             return done.Task;
