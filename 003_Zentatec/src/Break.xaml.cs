@@ -72,7 +72,7 @@ public partial class Break : ContentPage
         var measure = Content.Measure(Window.Width, Window.Height, MeasureFlags.IncludeMargins);
         // This holds the content's measured height, not the window height; the slide runs from
         // offset 0 down to this value.
-        var windowHeight = measure.Request.Height;
+        var contentHeight = measure.Request.Height;
 
 
         this.Animate(
@@ -87,7 +87,7 @@ public partial class Break : ContentPage
 
         this.Animate(
             "Content",
-            v => Content.TranslationY = (int)(windowHeight - v),
+            v => Content.TranslationY = (int)(contentHeight - v),
             measure.Request.Height,
             0,
             16,
@@ -95,7 +95,7 @@ public partial class Break : ContentPage
             Easing.CubicInOut,
             (v, k) =>
             {
-                Content.TranslationY = windowHeight;
+                Content.TranslationY = contentHeight;
                 done.TrySetResult();
             });
         return done.Task;
