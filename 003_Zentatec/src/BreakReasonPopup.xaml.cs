@@ -128,9 +128,9 @@ public partial class BreakReasonPopup : ContentPage
         if(breakReason!=null){
 
         
-        Response error = await WorkStatusUtility.RecordWorkStatusLogAsync(startTime, status, breakReason);
+        Response response = await WorkStatusUtility.RecordWorkStatusLogAsync(startTime, status, breakReason);
 
-        if(!error.IsError())
+        if(!response.IsError())
         // Display success message
         {PopupPageSuccess2 popup = new PopupPageSuccess2("Timer has been paused." , "Timer has been paused",
            async () =>
@@ -138,7 +138,7 @@ public partial class BreakReasonPopup : ContentPage
             // Switching the navbar icons to "play" shows the timer as paused. This runs only after
             // the success dialog's action fires.
             _navBar.updatePlayPauseButtonImage("play.png");
-            _navBar.updatePlayPauseButtonImage2("play.png");
+            _navBar.setPlayButtonImage("play.png");
             await Application.Current.MainPage.Navigation.PopModalAsync();
             
            });

@@ -106,12 +106,12 @@ public partial class NavBar : ContentView
         // The "hh" format shows only the hours part of the TimeSpan and drops whole days. For
         // example, 25:30:00 of elapsed time displays as 01:30:00.
         timerLabel.Text = SharedTimer.ElapsedTime.ToString(@"hh\:mm\:ss");
-        var currentUserData2 = StateStorage.GetCurrentState<string>("username");
-        if (currentUserData2 == null)
+        var username = StateStorage.GetCurrentState<string>("username");
+        if (username == null)
         {
-            currentUserData2 = null;
+            username = null;
         }
-        userNamemessage.Text = "Welcome back, " + currentUserData2 + "!";
+        userNamemessage.Text = "Welcome back, " + username + "!";
 
         // Only the first NavBar starts the shared timer; a later one keeps a paused timer paused
         // and shows its play icon.
@@ -270,8 +270,8 @@ public partial class NavBar : ContentView
             ActiveTab = Tab.Insights;
             SaveActiveTabState();
             // Add new page
-            Insights newHomePage = new Insights();
-            await Navigation.PushModalAsync(newHomePage,false);
+            Insights insightsPage = new Insights();
+            await Navigation.PushModalAsync(insightsPage,false);
         }
     }
 
@@ -302,8 +302,8 @@ public partial class NavBar : ContentView
             ActiveTab = Tab.Settings;
             SaveActiveTabState();
             // Add new page
-            Settings newHomePage = new Settings();
-            await Navigation.PushModalAsync(newHomePage,false);
+            Settings settingsPage = new Settings();
+            await Navigation.PushModalAsync(settingsPage,false);
         }
     }
 
@@ -342,10 +342,10 @@ public partial class NavBar : ContentView
         {
             // Timer is running, open the popup
             SharedTimer.StopTimer();
-            var currentState = StateStorage.GetCurrentState<CompanyConfiguration>("COMPANY_CONFIGURATION");
-            if (currentState != null)
+            var companyConfiguration = StateStorage.GetCurrentState<CompanyConfiguration>("COMPANY_CONFIGURATION");
+            if (companyConfiguration != null)
             {
-                var popup = new BreakReasonPopup(currentState, _workStatusUtility, this);
+                var popup = new BreakReasonPopup(companyConfiguration, _workStatusUtility, this);
                 await Microsoft.Maui.Controls.Application.Current.MainPage.Navigation.PushModalAsync(popup);
             }
             else
@@ -384,10 +384,10 @@ public partial class NavBar : ContentView
         {
             // Timer is running, open the popup
             SharedTimer.StopTimer();
-            var currentState = StateStorage.GetCurrentState<CompanyConfiguration>("COMPANY_CONFIGURATION");
-            if (currentState != null)
+            var companyConfiguration = StateStorage.GetCurrentState<CompanyConfiguration>("COMPANY_CONFIGURATION");
+            if (companyConfiguration != null)
             {
-                var popup = new BreakReasonPopup(currentState, _workStatusUtility, this);
+                var popup = new BreakReasonPopup(companyConfiguration, _workStatusUtility, this);
                 await Microsoft.Maui.Controls.Application.Current.MainPage.Navigation.PushModalAsync(popup);
             }
             else
@@ -472,7 +472,7 @@ public partial class NavBar : ContentView
         });
     }
 
-    public void updatePlayPauseButtonImage2(string imageSource)
+    public void setPlayButtonImage(string imageSource)
     {
         playPauseButton.Source = "play.png";
     }
