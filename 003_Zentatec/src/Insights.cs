@@ -244,9 +244,9 @@ namespace Zentatec
                                 // and a sum can go past 100.
                                 var productiveTime = dailyDataList.Where(d => d.Status == "PRODUCTIVE").Sum(d => d.Percentage);
                                 var unproductiveTime = dailyDataList.Where(d => d.Status == "UNPRODUCTIVE").Sum(d => d.Percentage);
-                                var natrual = dailyDataList.Where(d => d.Status == "NEUTRAL").Sum(d => d.Percentage);
-                                var Unratd = dailyDataList.Where(d => d.Status == "UNRATED").Sum(d => d.Percentage);
-                                barValues = new float[] { productiveTime, unproductiveTime, natrual, Unratd };
+                                var neutralTime = dailyDataList.Where(d => d.Status == "NEUTRAL").Sum(d => d.Percentage);
+                                var unratedTime = dailyDataList.Where(d => d.Status == "UNRATED").Sum(d => d.Percentage);
+                                barValues = new float[] { productiveTime, unproductiveTime, neutralTime, unratedTime };
                                 // Rounding happens before formatting, so the card always ends in
                                 // ".0". For example, 42.6 shows as "43.0%".
                                 double[] roundedValues = barValues.Select(value => Math.Round(value)).ToArray();
