@@ -160,13 +160,13 @@ namespace Zentatec
             if (File.Exists(document))
             {
                 var xdoc = System.Xml.Linq.XDocument.Load(document);
-                var user = xdoc.Descendants("Authentication");
+                var authElements = xdoc.Descendants("Authentication");
                 string token = "";
                 string id = "";
                 string device = "";
                 bool remember = false;
                 // If several Authentication elements exist, the last one wins.
-                foreach (var item in user)
+                foreach (var item in authElements)
                 {
                     token = item.Element("AUTH_TOKEN")?.Value;
                     id = item.Element("User_Id")?.Value;
