@@ -147,8 +147,7 @@ namespace Zentatec
         {
             // A fixed file under the user's Documents folder. ConfigureChart does nothing when the
             // file is missing.
-            string document = System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), "Dalmenix Client", "source.xml");
-            return document;
+            return System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), "Dalmenix Client", "source.xml");
         }
         private float[] barValues = new float[4]; // Store 4 bar chart values
         private float barWidth = 50;
