@@ -555,7 +555,7 @@ namespace Zentatec
                 if (selectedDate > now)
                 {
                     // If the selected time is in the future, show the "No Data" message
-                    ShowNoDataMessage2();
+                    ShowActivityNoDataMessage();
                     return; // Stop further execution for a future date
                 }
 
@@ -671,22 +671,22 @@ namespace Zentatec
                         }
                         else
                         {
-                            ShowNoDataMessage2(); // Show "No Data" message if all values are 0
+                            ShowActivityNoDataMessage(); // Show "No Data" message if all values are 0
                         }
                     }
                     else
                     {
-                        ShowNoDataMessage2(); // Show "No Data" message if data is not found
+                        ShowActivityNoDataMessage(); // Show "No Data" message if data is not found
                     }
                 }
                 else
                 {
-                    ShowNoDataMessage2(); // Show "No Data" message if there is an error
+                    ShowActivityNoDataMessage(); // Show "No Data" message if there is an error
                 }
             }
             catch (Exception ex)
             {
-                ShowNoDataMessage2();
+                ShowActivityNoDataMessage();
             }
         }
 
@@ -714,7 +714,7 @@ namespace Zentatec
         }
 
         // Method to show the "No Data" message
-        private void ShowNoDataMessage2()
+        private void ShowActivityNoDataMessage()
         {
             chartView.IsVisible = false;
             LBLPnoData.IsVisible = true;
