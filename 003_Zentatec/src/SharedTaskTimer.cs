@@ -28,13 +28,13 @@ namespace Zentatec
         private static readonly Dictionary<string, DateTime> _startTimes = new Dictionary<string, DateTime>();
         private static readonly Dictionary<string, Action<TimeSpan>> _taskElapsedCallbacks = new Dictionary<string, Action<TimeSpan>>();
         private static readonly Dictionary<string, Label> _taskLabels = new Dictionary<string, Label>(); // To track UI labels for tasks
-        private static string TaskIds=string.Empty;
+        private static string _lastTaskId=string.Empty;
         [MethodImpl(MethodImplOptions.Synchronized)]
         public static void InitializeTimer(string taskId)
         {
             // The id is remembered even when a timer for it already exists, so starttasker acts on
             // the task initialised most recently.
-            TaskIds = taskId;
+            _lastTaskId = taskId;
             // A second call with the same id keeps the existing timer and its accumulated time, so
             // re-initialising never resets a task to zero.
             if (!_taskTimers.ContainsKey(taskId))
@@ -113,7 +113,7 @@ namespace Zentatec
         {
             // Acts on the id most recently passed to InitializeTimer; before any call that is an
             // empty string, which becomes its own dictionary key.
-            string taskId = TaskIds;
+            string taskId = _lastTaskId;
             InitializeTimer(taskId);
             if (!_taskTimers[taskId].Enabled)
             {
