@@ -108,8 +108,7 @@ namespace Zentatec
             AppState appState = stateMapper[stateName];
             try
             {
-                AppState clonedAppState = (AppState)appState.Clone();
-                return clonedAppState;
+                return (AppState)appState.Clone();
             }
             catch (Exception)
             {
