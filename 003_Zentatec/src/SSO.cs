@@ -38,24 +38,24 @@ namespace Zentatec
                 {
                     try
                     {
-                        IEnumerable<XElement> xml = XDocument.Load(path).Descendants("Authentication");
+                        IEnumerable<XElement> authElements = XDocument.Load(path).Descendants("Authentication");
                         string? authToken = "";
                         string? userId = "";
                         string? deviceId = "";
                         string? Rememberme = "";
                         bool Checked = false;
                         // With several Authentication elements, the values come from the last one.
-                        foreach (var email in xml)
+                        foreach (var authElement in authElements)
                         {
-                            authToken = email.Element("AUTH_TOKEN")?.Value;
-                            var Email = email.Element("Email")?.Value;
-                            userId = email.Element("User_Id")?.Value;
-                            deviceId = email.Element("Device_Id")?.Value;
+                            authToken = authElement.Element("AUTH_TOKEN")?.Value;
+                            var Email = authElement.Element("Email")?.Value;
+                            userId = authElement.Element("User_Id")?.Value;
+                            deviceId = authElement.Element("Device_Id")?.Value;
                             // Loops over all elements again on every pass, so Checked always
                             // reflects the last element's Rememberme.
-                            foreach (var Email1 in xml)
+                            foreach (var rememberElement in authElements)
                             {
-                                Rememberme = Email1.Element("Rememberme")?.Value;
+                                Rememberme = rememberElement.Element("Rememberme")?.Value;
                                 // Only a value that parses as true counts; missing or malformed
                                 // text counts as not remembered.
                                 Checked = !string.IsNullOrEmpty(Rememberme) && bool.TryParse(Rememberme, out bool result) && result;
