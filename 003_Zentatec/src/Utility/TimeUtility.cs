@@ -22,7 +22,7 @@ public static class TimeUtility
     public static readonly string DefaultDateTimePattern = "yyy.MMMM.dd hh:mm tt";
     public static DateTime? unixTimestampUtc;
     public static DateTime? pcUnixTimestampUtc;
-    private static Timer startupTime;
+    private static Timer timestampUpdater;
     private static Timer timePeriodChecker;
 
     private static bool Initialized { get; set; }
@@ -100,7 +100,7 @@ public static class TimeUtility
     private static void startTimers()
     {
         // Each 1000 ms tick adds one second, so the clock keeps counting between server checks.
-        startupTime = new Timer(UpdateTimeStamps, null, 1000, 1000);
+        timestampUpdater = new Timer(UpdateTimeStamps, null, 1000, 1000);
         timePeriodChecker = new Timer(CheckTimePerioAccuracy, null, TimeSpan.FromMinutes(1), TimeSpan.FromMinutes(1));
     }
 
