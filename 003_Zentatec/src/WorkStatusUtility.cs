@@ -27,11 +27,9 @@ namespace Zentatec
             workStatusLog.userId = currentLoggedInUser.Id;
 
             var currentWorkDateTime = StateStorage.GetCurrentState<WorkDateTime>("CURRENT_WORKDATETIME_INSTANCE");
-            var userDate = currentWorkDateTime.FormattedDate;
-            workStatusLog.userDate = userDate;
+            workStatusLog.userDate = currentWorkDateTime.FormattedDate;
 
-            var date = currentWorkDateTime.DateStartedTimestamp;
-            workStatusLog.date = date;
+            workStatusLog.date = currentWorkDateTime.DateStartedTimestamp;
 
             workStatusLog.actionTimestamp = actionTimestamp;
             workStatusLog.workStatus = workStatus;
