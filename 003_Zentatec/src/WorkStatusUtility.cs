@@ -82,14 +82,14 @@ namespace Zentatec
         /// </summary>
         private static void UpdateWorkStatusObserver()
         {
-            var LAST_WORK_STATUS_LOG_SYNCED_TIME = StateStorage.GetCurrentState<Subject<long>>("LAST_WORK_STATUS_LOG_SYNCED_TIME");
-            if (LAST_WORK_STATUS_LOG_SYNCED_TIME == null)
+            var syncedTimeSubject = StateStorage.GetCurrentState<Subject<long>>("LAST_WORK_STATUS_LOG_SYNCED_TIME");
+            if (syncedTimeSubject == null)
             {
-                LAST_WORK_STATUS_LOG_SYNCED_TIME = new Subject<long>();
-                StateStorage.Set("LAST_WORK_STATUS_LOG_SYNCED_TIME", LAST_WORK_STATUS_LOG_SYNCED_TIME);
+                syncedTimeSubject = new Subject<long>();
+                StateStorage.Set("LAST_WORK_STATUS_LOG_SYNCED_TIME", syncedTimeSubject);
             }
             long currentTimeStamp = TimeUtility.GetCurrentTimeStampMilleseconds();
-            LAST_WORK_STATUS_LOG_SYNCED_TIME.OnNext(currentTimeStamp);
+            syncedTimeSubject.OnNext(currentTimeStamp);
         }
     }
 }
