@@ -71,13 +71,13 @@ namespace Zentatec.WinUI
             e.Cancel = true;
 
             // The timestamp is in whole seconds since the Unix epoch, in UTC, e.g. 1700000000.
-            var longTime = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
-            var reason = WorkStatusLog.LogWorkStatus.STOP;
+            var unixTimestamp = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
+            var workStatus = WorkStatusLog.LogWorkStatus.STOP;
             BreakReason? breakReason = null;
 
             // The stop status is recorded before the user is asked, so it is sent even if they
             // then cancel.
-            Response? dto = await WorkStatusUtility.RecordWorkStatusLogAsync(longTime, reason, breakReason);
+            Response? dto = await WorkStatusUtility.RecordWorkStatusLogAsync(unixTimestamp, workStatus, breakReason);
 
             // The confirmation popup only appears when recording succeeded; on error the close
             // stays cancelled.
