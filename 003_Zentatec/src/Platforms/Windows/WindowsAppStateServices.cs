@@ -39,10 +39,10 @@ public class WindowsAppStateServices : IAppStateService
             }
             
             //Method2: Using AppWindow to check if the window is minimized
-            AppWindow windowState = AppWindow.GetFromWindowId(Microsoft.UI.Win32Interop.GetWindowIdFromWindow(windowHandle));
+            AppWindow appWindow = AppWindow.GetFromWindowId(Microsoft.UI.Win32Interop.GetWindowIdFromWindow(windowHandle));
             // Only an OverlappedPresenter exposes a minimized state. Other presenters, or no
             // native window, report not minimized.
-            if (windowState != null && windowState.Presenter is Microsoft.UI.Windowing.OverlappedPresenter presenter)
+            if (appWindow != null && appWindow.Presenter is Microsoft.UI.Windowing.OverlappedPresenter presenter)
             {
                 return presenter.State == Microsoft.UI.Windowing.OverlappedPresenterState.Minimized;
             }
