@@ -147,8 +147,7 @@ namespace Zentatec
         {
             // A fixed file under the user's Documents folder. ConfigureChart does nothing when the
             // file is missing.
-            string document = System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), "Dalmenix Client", "source.xml");
-            return document;
+            return System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), "Dalmenix Client", "source.xml");
         }
         private float[] barValues = new float[4]; // Store 4 bar chart values
         private float barWidth = 50;
@@ -160,13 +159,13 @@ namespace Zentatec
             if (File.Exists(document))
             {
                 var xdoc = System.Xml.Linq.XDocument.Load(document);
-                var user = xdoc.Descendants("Authentication");
+                var authElements = xdoc.Descendants("Authentication");
                 string token = "";
                 string id = "";
                 string device = "";
                 bool remember = false;
                 // If several Authentication elements exist, the last one wins.
-                foreach (var item in user)
+                foreach (var item in authElements)
                 {
                     token = item.Element("AUTH_TOKEN")?.Value;
                     id = item.Element("User_Id")?.Value;
@@ -244,9 +243,9 @@ namespace Zentatec
                                 // and a sum can go past 100.
                                 var productiveTime = dailyDataList.Where(d => d.Status == "PRODUCTIVE").Sum(d => d.Percentage);
                                 var unproductiveTime = dailyDataList.Where(d => d.Status == "UNPRODUCTIVE").Sum(d => d.Percentage);
-                                var natrual = dailyDataList.Where(d => d.Status == "NEUTRAL").Sum(d => d.Percentage);
-                                var Unratd = dailyDataList.Where(d => d.Status == "UNRATED").Sum(d => d.Percentage);
-                                barValues = new float[] { productiveTime, unproductiveTime, natrual, Unratd };
+                                var neutralTime = dailyDataList.Where(d => d.Status == "NEUTRAL").Sum(d => d.Percentage);
+                                var unratedTime = dailyDataList.Where(d => d.Status == "UNRATED").Sum(d => d.Percentage);
+                                barValues = new float[] { productiveTime, unproductiveTime, neutralTime, unratedTime };
                                 // Rounding happens before formatting, so the card always ends in
                                 // ".0". For example, 42.6 shows as "43.0%".
                                 double[] roundedValues = barValues.Select(value => Math.Round(value)).ToArray();
@@ -556,7 +555,7 @@ namespace Zentatec
                 if (selectedDate > now)
                 {
                     // If the selected time is in the future, show the "No Data" message
-                    ShowNoDataMessage2();
+                    ShowActivityNoDataMessage();
                     return; // Stop further execution for a future date
                 }
 
@@ -672,22 +671,22 @@ namespace Zentatec
                         }
                         else
                         {
-                            ShowNoDataMessage2(); // Show "No Data" message if all values are 0
+                            ShowActivityNoDataMessage(); // Show "No Data" message if all values are 0
                         }
                     }
                     else
                     {
-                        ShowNoDataMessage2(); // Show "No Data" message if data is not found
+                        ShowActivityNoDataMessage(); // Show "No Data" message if data is not found
                     }
                 }
                 else
                 {
-                    ShowNoDataMessage2(); // Show "No Data" message if there is an error
+                    ShowActivityNoDataMessage(); // Show "No Data" message if there is an error
                 }
             }
             catch (Exception ex)
             {
-                ShowNoDataMessage2();
+                ShowActivityNoDataMessage();
             }
         }
 
@@ -715,7 +714,7 @@ namespace Zentatec
         }
 
         // Method to show the "No Data" message
-        private void ShowNoDataMessage2()
+        private void ShowActivityNoDataMessage()
         {
             chartView.IsVisible = false;
             LBLPnoData.IsVisible = true;

@@ -27,11 +27,9 @@ namespace Zentatec
             workStatusLog.userId = currentLoggedInUser.Id;
 
             var currentWorkDateTime = StateStorage.GetCurrentState<WorkDateTime>("CURRENT_WORKDATETIME_INSTANCE");
-            var userDate = currentWorkDateTime.FormattedDate;
-            workStatusLog.userDate = userDate;
+            workStatusLog.userDate = currentWorkDateTime.FormattedDate;
 
-            var date = currentWorkDateTime.DateStartedTimestamp;
-            workStatusLog.date = date;
+            workStatusLog.date = currentWorkDateTime.DateStartedTimestamp;
 
             workStatusLog.actionTimestamp = actionTimestamp;
             workStatusLog.workStatus = workStatus;
@@ -84,14 +82,14 @@ namespace Zentatec
         /// </summary>
         private static void UpdateWorkStatusObserver()
         {
-            var LAST_WORK_STATUS_LOG_SYNCED_TIME = StateStorage.GetCurrentState<Subject<long>>("LAST_WORK_STATUS_LOG_SYNCED_TIME");
-            if (LAST_WORK_STATUS_LOG_SYNCED_TIME == null)
+            var syncedTimeSubject = StateStorage.GetCurrentState<Subject<long>>("LAST_WORK_STATUS_LOG_SYNCED_TIME");
+            if (syncedTimeSubject == null)
             {
-                LAST_WORK_STATUS_LOG_SYNCED_TIME = new Subject<long>();
-                StateStorage.Set("LAST_WORK_STATUS_LOG_SYNCED_TIME", LAST_WORK_STATUS_LOG_SYNCED_TIME);
+                syncedTimeSubject = new Subject<long>();
+                StateStorage.Set("LAST_WORK_STATUS_LOG_SYNCED_TIME", syncedTimeSubject);
             }
             long currentTimeStamp = TimeUtility.GetCurrentTimeStampMilleseconds();
-            LAST_WORK_STATUS_LOG_SYNCED_TIME.OnNext(currentTimeStamp);
+            syncedTimeSubject.OnNext(currentTimeStamp);
         }
     }
 }
