@@ -125,7 +125,7 @@ public partial class Dashboard : ContentPage, INotifyPropertyChanged
         _playPauseTimer = new System.Timers.Timer(1000); 
         _playPauseTimer.Elapsed += new System.Timers.ElapsedEventHandler(OnPlayPauseTimerElapsed);
         _playPauseTimer.Start();
-        NavBarInstance.SetLoade();
+        NavBarInstance.SelectHomeTab();
         var uemail = StateStorage.GetCurrentState<string>("uemail") ?? null;
         var uPassword = StateStorage.GetCurrentState<string>("uPassword") ?? null;
         var hashedPassword = uPassword;

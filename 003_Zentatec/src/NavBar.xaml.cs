@@ -225,7 +225,7 @@ public partial class NavBar : ContentView
 
     }
 
-    public void SetLoade()
+    public void SelectHomeTab()
     {
         // This resets the selection to Home and saves it, so the next launch also opens on Home.
         ActiveTab = Tab.Home;

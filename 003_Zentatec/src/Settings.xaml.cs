@@ -135,7 +135,7 @@ public partial class Settings : ContentPage
                 await logout.ResponseLogut();
                 await Application.Current.MainPage.Navigation.PushModalAsync(new MainPage());
                 NavBar navBar = new NavBar();
-                navBar.SetLoade();
+                navBar.SelectHomeTab();
             });
             await Application.Current.MainPage.Navigation.PushModalAsync(popupPage);
 
