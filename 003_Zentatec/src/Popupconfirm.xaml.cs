@@ -501,7 +501,7 @@ public partial class Popupconfirm : ContentPage
         }
         catch (Exception ex)
         {
-            var popup = new PopupPage(ex.Message.ToString(), "Error accured");
+            var popup = new PopupPage(ex.Message, "Error accured");
 
         }
 

@@ -668,7 +668,7 @@ public partial class Settings : ContentPage
         }
         catch (Exception e)
         {
-            PopupPage popupPage = new PopupPage(e.Message.ToString(), "Error accured");
+            PopupPage popupPage = new PopupPage(e.Message, "Error accured");
             await this.Navigation.PushModalAsync(popupPage);
         }
     }
