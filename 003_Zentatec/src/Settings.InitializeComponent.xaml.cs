@@ -746,7 +746,6 @@ namespace Zentatec
         __collectionView1.SetValue(global::Microsoft.Maui.Controls.VisualElement.HeightRequestProperty, 200d);
         __collectionView1.SetValue(global::Microsoft.Maui.Controls.View.VerticalOptionsProperty, global::Microsoft.Maui.Controls.LayoutOptions.FillAndExpand);
         __collectionView1.SetBinding(global::Microsoft.Maui.Controls.ItemsView.ItemsSourceProperty, "UserShifts");
-        var __DataTemplate1 = __dataTemplate1;   
         var __shiftDayTemplateLoader = new ShiftDayTemplateLoader();
         __shiftDayTemplateLoader._scope0 = scope_0;
         __shiftDayTemplateLoader._scope1 = scope_0;
@@ -1203,7 +1202,7 @@ namespace Zentatec
         __shiftDayTemplateLoader._scope452 = scope_0;
         __shiftDayTemplateLoader.parentValues = new object[]
         {
-            __DataTemplate1,
+            __dataTemplate1,
             __collectionView1,
             __verticalStackLayout4,
             __contentView3,
